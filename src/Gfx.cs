@@ -177,7 +177,7 @@ public static class Gfx
         mapBmpWidth = Map.Width * 16;
         mapBmpHeight = Map.Height * 16;
 
-        string mapPrefix = Scene.AppPath + "maps\\" + Map.FileName + "_";
+        string mapPrefix = Scene.AppPath + "maps/" + Map.FileName + "_";
 
         mapBack_bmp = new Bitmap(mapBmpWidth, mapBmpHeight, PixelFormat.Format32bppPArgb);
         mapWall_bmp = new Bitmap(mapBmpWidth, mapBmpHeight, PixelFormat.Format32bppPArgb);
@@ -1549,7 +1549,7 @@ public static class Gfx
             }
             // The file name includes milliseconds, so several screenshots in the same second get
             // distinct names.
-            sShotPath += $"\\screenshot-{now.Year}-{now.Month.ToString().PadLeft(2, '0')}-{now.Day.ToString().PadLeft(2, '0')}-{now.Hour.ToString().PadLeft(2, '0')}h{now.Minute.ToString().PadLeft(2, '0')}m{now.Second.ToString().PadLeft(2, '0')}s{now.Millisecond}.png";
+            sShotPath += $"/screenshot-{now.Year}-{now.Month.ToString().PadLeft(2, '0')}-{now.Day.ToString().PadLeft(2, '0')}-{now.Hour.ToString().PadLeft(2, '0')}h{now.Minute.ToString().PadLeft(2, '0')}m{now.Second.ToString().PadLeft(2, '0')}s{now.Millisecond}.png";
 
             workfield_bmp.Save(sShotPath, ImageFormat.Png);
       captureScreen = false;
@@ -2526,6 +2526,8 @@ public static class Gfx
       }
       if (TargetForm != null)
       {
+        // The form's graphics are taken anew for the current window size.
+        TargetGraphics = TargetForm.CreateGraphics();
         myBuffer = currentContext.Allocate(TargetGraphics, Gfx.Scr.Display);
         myBuffer.Graphics.SmoothingMode = SmoothingMode.None;
         myBuffer.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;

@@ -85,7 +85,7 @@ public static class Map
         byte[] buffer;
         // Floor map layout: a magic header, 16 bytes, 8 bytes, then one byte each for width and
         // height, then 4 bytes per cell. Width and height are therefore each limited to 255.
-        FileStream objfilestream = new FileStream(Scene.AppPath + "maps\\" + file + "_floor.map", FileMode.Open);
+        FileStream objfilestream = new FileStream(Scene.AppPath + "maps/" + file + "_floor.map", FileMode.Open);
         buffer = new byte["VBTopDownGame_TileMap_".Length];
         objfilestream.Read(buffer, 0, buffer.Length);
         buffer = new byte[16];
@@ -116,7 +116,7 @@ public static class Map
         Light[] menulights2 = { };
         int count = 0;
 
-        objfilestream = new FileStream(Scene.AppPath + "maps\\map_001_lights.map", FileMode.Open);
+        objfilestream = new FileStream(Scene.AppPath + "maps/map_001_lights.map", FileMode.Open);
         buffer = new byte["VBTopDownGame_Lights_".Length];
         objfilestream.Read(buffer, 0, buffer.Length);
         buffer = new byte[2];

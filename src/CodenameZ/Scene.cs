@@ -57,9 +57,9 @@ namespace CodenameZ
 
             AppPath = System.Windows.Forms.Application.ExecutablePath;
             AppPath = System.IO.Path.GetDirectoryName(AppPath);
-            // AppPath always ends in a backslash, so file names such as "Engine.ini" and
+            // AppPath always ends in a directory separator, so file names such as "Engine.ini" and
             // "sounds.vpk" can be appended to it directly.
-            if (AppPath.Substring(AppPath.Length - 1) != @"\") AppPath += @"\";
+            if (AppPath.Substring(AppPath.Length - 1) != System.IO.Path.DirectorySeparatorChar.ToString()) AppPath += System.IO.Path.DirectorySeparatorChar;
 
             try
             {
@@ -137,6 +137,8 @@ namespace CodenameZ
             TargetForm.Show();
             TargetForm.Left = Screen.PrimaryScreen.Bounds.Width / 2 - TargetForm.Width / 2;
             TargetForm.Top = Screen.PrimaryScreen.Bounds.Height / 2 - TargetForm.Height / 2;
+            // The form's graphics are taken again now that the window is shown at its final size.
+            Gfx.Scr.InitScreenBuffer(true);
 
             // Blocks until KillApp is set. Control returns from here only when the game exits.
             MainLoop();
