@@ -1,0 +1,92 @@
+using System;
+using CodenameZ;
+using CodenameZ_IncompleteOperation;
+using Xunit;
+
+namespace CodenameZ.Tests
+{
+    /// <summary>
+    /// The turret and pickup actors on the shipped map, made by Actor.AddActor as Map.Load does.
+    /// </summary>
+    public class ActorTests
+    {
+        [Fact]
+        public void PickupOverThePlayerGivesAmmoAndLeaves()
+        {
+            var player = Game.Load();
+            Weapon.item[Weapon.WEAP_MACHINEGUN].ammo = 0;
+            Actor pickup = Actor.AddActor("item_pickup(mg)", player.x + 3, player.y);
+            Actor farPickup = Actor.AddActor("item_pickup(pistol)", player.x + 40, player.y);
+            int pistolAmmo = Weapon.item[Weapon.WEAP_PISTOL].ammo;
+
+            pickup.MoveOne(0.01);
+            farPickup.MoveOne(0.01);
+
+            Assert.Equal(30, Weapon.item[Weapon.WEAP_MACHINEGUN].ammo);
+            Assert.DoesNotContain(pickup, Actor.item);
+            Assert.Equal(pistolAmmo, Weapon.item[Weapon.WEAP_PISTOL].ammo);
+            farPickup.Destroy();
+        }
+
+        [Fact]
+        public void HealthPackHealsAHurtPlayerAndKeepsTheRest()
+        {
+            var player = Game.Load();
+            Actor pack = Actor.AddActor("item_pickup(healthpack)", player.x, player.y);
+
+            player.Health = player.HealthLimit;
+            pack.MoveOne(0.01);
+            Assert.Contains(pack, Actor.item);
+
+            player.Health = 90;
+            pack.MoveOne(0.01);
+            Assert.Equal(100, player.Health);
+            Assert.Contains(pack, Actor.item);
+
+            player.Health = 50;
+            pack.MoveOne(0.01);
+            Assert.Equal(65, player.Health);
+            Assert.DoesNotContain(pack, Actor.item);
+        }
+
+        [Fact]
+        public void TurretShootsThePlayerInSightOnly()
+        {
+            var player = Game.Load();
+            player.Health = 100;
+            // Tile column 33 is a wall here: the player stands west of the turret, then east of
+            // the wall.
+            Actor turret = Actor.AddActor("npc_turret", 30 * 16 + 8, 16 * 16 + 8);
+            try
+            {
+                Game.Locked(() =>
+                {
+                    player.Teleport(36, 16);
+                    int shots = Projectile.CountActive;
+                    turret.MoveOne(0.01);
+                    Assert.Equal(shots, Projectile.CountActive);
+
+                    player.Teleport(27, 16);
+                    turret.MoveOne(0.01);
+                    Assert.Equal(shots + 1, Projectile.CountActive);
+                    // The bullet leaves the turret and hits the player, not its owner.
+                    for (int i = 0; i < 5 && Projectile.CountActive > shots; i++) Projectile.Update(0.02);
+                    Assert.Equal(shots, Projectile.CountActive);
+                    Assert.Equal(90, player.Health);
+                    Assert.Equal(100, turret.Health);
+
+                    // It fires again only after its delay.
+                    turret.MoveOne(0.01);
+                    Assert.Equal(shots, Projectile.CountActive);
+                });
+            }
+            finally
+            {
+                player.Teleport(1, 7);
+            }
+
+            Assert.True(turret.DealDamage(turret.Health));
+            Assert.DoesNotContain(turret, Actor.item);
+        }
+    }
+}
