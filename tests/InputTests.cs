@@ -170,6 +170,17 @@ namespace CodenameZ.Tests
                 Assert.Equal(0.5, Input.Joystick.LeftSpeed, 2);
                 Assert.True(Input.Joystick.trigRight);
 
+                // B leaves the help page; Start opens the menu in game.
+                Gfx.showMenu = 2;
+                pad.State.Buttons[1] = 128;
+                Input.Joystick.Update();
+                Assert.Equal(1, Gfx.showMenu);
+                Gfx.showMenu = 0;
+                pad.State.Buttons[7] = 128;
+                Input.Joystick.Update();
+                Assert.Equal(1, Gfx.showMenu);
+                Assert.True(Scene.gmPaused);
+
                 Input.Joystick.ForceFeedback();
                 Assert.Equal(1, pad.EffectsStarted);
             }
