@@ -40,7 +40,6 @@ namespace Microsoft.DirectX.DirectInput
         public Guid InstanceGuid = Guid.NewGuid();
         public string ProductName = "Virtual gamepad";
         public JoystickState State = new JoystickState();
-        public bool ForceFeedback = true;
         public int EffectsStarted;
     }
 
@@ -83,7 +82,6 @@ namespace Microsoft.DirectX.DirectInput
     {
         public DeviceInstance DeviceInformation;
         public DeviceProperties Properties = new DeviceProperties();
-        private bool acquired;
 
         public Device(Guid instance)
         {
@@ -94,16 +92,8 @@ namespace Microsoft.DirectX.DirectInput
         public void SetDataFormat(DeviceDataFormat format) { }
         public void SetCooperativeLevel(Control parent, CooperativeLevelFlags flags) { }
 
-        public void Acquire()
-        {
-            acquired = true;
-        }
-
-        public void Poll()
-        {
-            if (!acquired || !Manager.Attached.Contains(DeviceInformation))
-                throw new InvalidOperationException("Input lost");
-        }
+        public void Acquire() { }
+        public void Poll() { }
 
         public JoystickState CurrentJoystickState
         {
@@ -111,30 +101,23 @@ namespace Microsoft.DirectX.DirectInput
         }
 
         /// <summary>
-        /// X and Y carry the force-feedback actuators when the device has them.
+        /// The X and Y axes, both force-feedback actuators.
         /// </summary>
-        public IEnumerable<DeviceObjectInstance> Objects
+        public DeviceObjectInstance[] Objects
         {
             get
             {
-                int flags = DeviceInformation.ForceFeedback ? (int)DeviceObjectInstanceFlags.FFActuator : 0;
-                yield return new DeviceObjectInstance { Flags = flags, Offset = 0 };
-                yield return new DeviceObjectInstance { Flags = flags, Offset = 4 };
+                int flags = (int)DeviceObjectInstanceFlags.FFActuator;
+                return new[] { new DeviceObjectInstance { Flags = flags, Offset = 0 }, new DeviceObjectInstance { Flags = flags, Offset = 4 } };
             }
         }
 
-        public List<EffectInformation> GetEffects(EffectType type)
+        public EffectInformation[] GetEffects(EffectType type)
         {
-            List<EffectInformation> effects = new List<EffectInformation>();
-            if (DeviceInformation.ForceFeedback)
-                effects.Add(new EffectInformation { EffectType = (int)EffectType.ConstantForce, EffectGuid = Guid.NewGuid() });
-            return effects;
+            return new[] { new EffectInformation { EffectType = (int)EffectType.ConstantForce, EffectGuid = Guid.NewGuid() } };
         }
 
-        public void Dispose()
-        {
-            acquired = false;
-        }
+        public void Dispose() { }
     }
 
     public class ConstantForce

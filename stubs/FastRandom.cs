@@ -8,11 +8,9 @@ namespace SharpNeatLib.Maths
     {
         private uint x, y = 842502087, z = 3579807591, w = 273326509;
 
-        public FastRandom() : this(Environment.TickCount) { }
-
-        public FastRandom(int seed)
+        public FastRandom()
         {
-            x = (uint)seed;
+            x = (uint)Environment.TickCount;
         }
 
         private uint NextUInt()

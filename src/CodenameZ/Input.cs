@@ -176,7 +176,7 @@ namespace CodenameZ
             public static double LeftDir, LeftSpeed, RightDir, RightSpeed, TurnAxis;
             public static bool trigLeft, trigRight;
             public static bool[] ButtonState = new bool[10];
-            private static bool[] ButtonLast = new bool[10];
+            private static bool[] buttonLast = new bool[10];
 
             public static bool GrabDevice()
             {
@@ -200,7 +200,7 @@ namespace CodenameZ
 
             private static bool Pressed(int button)
             {
-                return ButtonState[button] && !ButtonLast[button];
+                return ButtonState[button] && !buttonLast[button];
             }
 
             public static void Update()
@@ -216,7 +216,7 @@ namespace CodenameZ
                 byte[] buttons = DirectInput.state.GetButtons();
                 for (int i = 0; i < ButtonState.Length; i++)
                 {
-                    ButtonLast[i] = ButtonState[i];
+                    buttonLast[i] = ButtonState[i];
                     ButtonState[i] = buttons[i] >= 128;
                 }
 
