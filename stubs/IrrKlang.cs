@@ -48,27 +48,19 @@ namespace IrrKlang
         private readonly List<IFileFactory> factories = new List<IFileFactory>();
 
         public float Default3DSoundMinDistance = 1f;
-        private float rolloffFactor = 1f;
-        private Vector3D listenerPosition;
 
         public void AddFileFactory(IFileFactory fileFactory)
         {
             factories.Add(fileFactory);
         }
 
-        public void SetRolloffFactor(float rolloff)
-        {
-            rolloffFactor = rolloff;
-        }
-
-        public void SetListenerPosition(Vector3D pos, Vector3D lookDir, Vector3D velPerSecond, Vector3D upVector)
-        {
-            listenerPosition = pos;
-        }
+        // Nothing is heard, so distance and the listener change nothing.
+        public void SetRolloffFactor(float rolloff) { }
+        public void SetListenerPosition(Vector3D pos, Vector3D lookDir, Vector3D velPerSecond, Vector3D upVector) { }
 
         public ISound Play2D(string soundFileName, bool playLooped = false, bool startPaused = false)
         {
-            return Play3D(soundFileName, listenerPosition.X, listenerPosition.Y, listenerPosition.Z, playLooped, startPaused);
+            return Play3D(soundFileName, 0, 0, 0, playLooped, startPaused);
         }
 
         public ISound Play3D(string soundFileName, float posX, float posY, float posZ, bool playLooped = false, bool startPaused = false)
@@ -82,7 +74,7 @@ namespace IrrKlang
         }
 
         /// <summary>
-        /// Reads the whole file through the first factory that opens it, or from disk.
+        /// Reads the whole file through the first factory that opens it.
         /// </summary>
         private bool Load(string soundFileName)
         {
@@ -101,7 +93,7 @@ namespace IrrKlang
                 }
                 catch (IOException) { }
             }
-            return File.Exists(soundFileName);
+            return false;
         }
     }
 }
