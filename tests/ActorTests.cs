@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using CodenameZ;
 using CodenameZ_IncompleteOperation;
 using Xunit;
@@ -47,6 +48,81 @@ namespace CodenameZ.Tests
             pack.MoveOne(0.01);
             Assert.Equal(65, player.Health);
             Assert.DoesNotContain(pack, Actor.item);
+        }
+
+        [Fact]
+        public void ZombieBesideThePlayerBitesItOncePerAttackDelay()
+        {
+            var player = Game.Load();
+            player.Health = 100;
+            Actor zombie = Actor.AddActor("npc_zombie", player.x + 10, player.y);
+            try
+            {
+                Game.Locked(() =>
+                {
+                    zombie.MoveOne(0.01);
+                    Assert.Equal(95, player.Health);
+                    zombie.MoveOne(0.01);
+                    Assert.Equal(95, player.Health);
+                });
+            }
+            finally
+            {
+                zombie.Destroy();
+            }
+        }
+
+        [Fact]
+        public void ExplosiveBarrelsGoOffInAChainAndPlainOnesBreakOnAHardHit()
+        {
+            Game.Load();
+            // An open spot far from the map's own actors.
+            Actor barrel = Actor.AddActor("obj_barrel(exp)", 200, 296);
+            Actor neighbour = Actor.AddActor("obj_barrel(exp)", 216, 296);
+            Actor plain = Actor.AddActor("obj_barrel", 264, 296);
+            Game.Locked(() =>
+            {
+                Assert.True(barrel.DealDamage(30));
+                barrel.MoveOne(0.05);
+                Assert.Contains(barrel, Actor.item);
+                barrel.MoveOne(0.06);
+                Assert.DoesNotContain(barrel, Actor.item);
+
+                Assert.Equal(0, neighbour.Health);
+                neighbour.MoveOne(0.1);
+                Assert.DoesNotContain(neighbour, Actor.item);
+            });
+
+            Assert.False(plain.DealDamage(30));
+            Assert.Contains(plain, Actor.item);
+            plain.DealDamage(31);
+            Assert.DoesNotContain(plain, Actor.item);
+        }
+
+        [Fact]
+        public void DeathRespawnsAtTheSpawnPointUntilNoLivesAreLeft()
+        {
+            var player = Game.Load();
+            player.Lives = 1;
+            player.Health = 10;
+            player.Teleport(10, 10);
+            try
+            {
+                player.DealDamage(10);
+                Assert.Equal(Scene.SCREEN_GAMEOVER, Scene.gmCurrentScreen);
+                Assert.Equal(new Point(24, 120), new Point(player.x, player.y));
+                Assert.Equal(100, player.Health);
+                Assert.Equal(0, player.Lives);
+                Assert.False(player.GameOver);
+
+                player.DealDamage(100);
+                Assert.True(player.GameOver);
+            }
+            finally
+            {
+                player.Lives = 5;
+                player.GameOver = false;
+            }
         }
 
         [Fact]

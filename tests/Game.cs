@@ -11,7 +11,8 @@ using Xunit;
 namespace CodenameZ.Tests
 {
     /// <summary>
-    /// Loads the shipped map once, the way Scene.Init and BackWork_DoWork do, on keyboard and mouse.
+    /// Sets up the display and loads the shipped map once, the way Scene.Init and BackWork_DoWork
+    /// do, on keyboard and mouse.
     /// </summary>
     static class Game
     {
@@ -25,6 +26,7 @@ namespace CodenameZ.Tests
                 Scene.useJoystick = false;
                 Input.TargetForm = Gfx.TargetForm = new Form { ClientSize = new Size(640, 480) };
                 Weapon.InitClasses();
+                Gfx.InitDisplay();
                 Map.Load("map_001");
                 loaded = true;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using CodenameZ;
 using Microsoft.DirectX.DirectInput;
@@ -118,6 +119,98 @@ namespace CodenameZ.Tests
             Assert.Equal(0, Gfx.showMenu);
             Assert.False(Scene.gmPaused);
             Assert.Equal("resume", Scene.btn[0].Text);
+        }
+
+        [Fact]
+        public void WeaponWheelTakesTheOwnedWeaponUnderTheAim()
+        {
+            var player = Game.Load();
+            Weapon.ChangeWeapon(Weapon.WEAP_HOLSTER, true);
+            Weapon.item[Weapon.WEAP_PISTOL].owned = true;
+            Weapon.item[Weapon.WEAP_SHOCK_RIFLE].owned = false;
+
+            // The pistol sits north-east on the wheel; the HUD picks the slot the player faces.
+            Input.Key.KeyDown(null, new KeyEventArgs(Keys.Q));
+            Assert.True(Gfx.showInventory);
+            player.Dir = -Math.PI / 4;
+            Gfx.RenderGameHud();
+            Input.Key.KeyUp(null, new KeyEventArgs(Keys.Q));
+            Assert.False(Gfx.showInventory);
+            Assert.Equal(Weapon.WEAP_PISTOL, Weapon.Selected);
+
+            // A weapon the player does not own is not taken.
+            Input.Key.KeyDown(null, new KeyEventArgs(Keys.Q));
+            Gfx.gmInventoryIndex = Weapon.WEAP_SHOCK_RIFLE;
+            Input.Key.KeyUp(null, new KeyEventArgs(Keys.Q));
+            Assert.Equal(Weapon.WEAP_PISTOL, Weapon.Selected);
+        }
+
+        [Fact]
+        public void FSwitchesTheFlashlightAndHShroudsIt()
+        {
+            var player = Game.Load();
+            player.flashlight.SwitchTo(false);
+            player.flashlight.ShroudWithHand(false);
+            Press(Keys.F);
+            Press(Keys.H);
+            Assert.True(player.flashlight.enabled);
+            Assert.True(player.flashlight.shrouded);
+            Press(Keys.F);
+            Press(Keys.H);
+            Assert.False(player.flashlight.enabled);
+            Assert.False(player.flashlight.shrouded);
+
+            // Not while paused.
+            Scene.gmPaused = true;
+            Press(Keys.F);
+            Assert.False(player.flashlight.enabled);
+        }
+
+        [Fact]
+        public void F12SavesTheNextFrameIntoTheScreenshotFolder()
+        {
+            Game.Load();
+            string appPath = Scene.AppPath;
+            Scene.AppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
+            try
+            {
+                Press(Keys.F12);
+                Gfx.RenderBufferToForm();
+                Gfx.RenderBufferToForm();
+                string shot = Assert.Single(Directory.GetFiles(Scene.AppPath + "screenshot", "*.png"));
+                using (var image = new Bitmap(shot)) Assert.Equal(Gfx.Scr.Render.Size, image.Size);
+            }
+            finally
+            {
+                Directory.Delete(Scene.AppPath, true);
+                Scene.AppPath = appPath;
+            }
+        }
+
+        [Fact]
+        public void F11TogglesFullscreenAndSavesItInEngineIni()
+        {
+            Game.Load();
+            string appPath = Scene.AppPath;
+            Scene.AppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Scene.AppPath);
+            Scene.cfgEngine = new Ini.IniFile(Scene.AppPath + "Engine.ini");
+            try
+            {
+                Press(Keys.F11);
+                Assert.Equal(Screen.PrimaryScreen.Bounds.Height, Gfx.Scr.Display.Height);
+                Assert.True(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
+
+                Press(Keys.F11);
+                Assert.Equal(new Rectangle(0, 0, 640, 480), Gfx.Scr.Display);
+                Assert.False(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
+            }
+            finally
+            {
+                Gfx.Scr.Fullscreen(false);
+                Directory.Delete(Scene.AppPath, true);
+                Scene.AppPath = appPath;
+            }
         }
 
         [Fact]
