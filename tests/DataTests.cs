@@ -33,7 +33,6 @@ namespace CodenameZ.Tests
         public void TexturesLoadFromTheArchive()
         {
             Game.Load();
-            Gfx.InitDisplay();
             Assert.False(Scene.KillApp);
             Assert.Equal(new Size(240, 150), Gfx.sprite_objects.Size);
             Assert.Equal(new Size(320, 240), Gfx.bg_intro_vblogo.Size);

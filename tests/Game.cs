@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using CodenameZ;
 using CodenameZ_IncompleteOperation;
@@ -34,6 +35,22 @@ namespace CodenameZ.Tests
             Scene.gmPaused = false;
             Gfx.showMenu = 0;
             return Scene.player;
+        }
+
+        /// <summary>
+        /// Runs a step with Scene.AppPath in a new temporary folder, removed afterwards.
+        /// </summary>
+        public static void InTempAppPath(Action step)
+        {
+            string appPath = Scene.AppPath;
+            Scene.AppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Scene.AppPath);
+            try { step(); }
+            finally
+            {
+                Directory.Delete(Scene.AppPath, true);
+                Scene.AppPath = appPath;
+            }
         }
 
         /// <summary>

@@ -170,47 +170,38 @@ namespace CodenameZ.Tests
         public void F12SavesTheNextFrameIntoTheScreenshotFolder()
         {
             Game.Load();
-            string appPath = Scene.AppPath;
-            Scene.AppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
-            try
+            Game.InTempAppPath(() =>
             {
                 Press(Keys.F12);
                 Gfx.RenderBufferToForm();
                 Gfx.RenderBufferToForm();
                 string shot = Assert.Single(Directory.GetFiles(Scene.AppPath + "screenshot", "*.png"));
                 using (var image = new Bitmap(shot)) Assert.Equal(Gfx.Scr.Render.Size, image.Size);
-            }
-            finally
-            {
-                Directory.Delete(Scene.AppPath, true);
-                Scene.AppPath = appPath;
-            }
+            });
         }
 
         [Fact]
         public void F11TogglesFullscreenAndSavesItInEngineIni()
         {
             Game.Load();
-            string appPath = Scene.AppPath;
-            Scene.AppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Scene.AppPath);
-            Scene.cfgEngine = new Ini.IniFile(Scene.AppPath + "Engine.ini");
-            try
+            Game.InTempAppPath(() =>
             {
-                Press(Keys.F11);
-                Assert.Equal(Screen.PrimaryScreen.Bounds.Height, Gfx.Scr.Display.Height);
-                Assert.True(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
+                Scene.cfgEngine = new Ini.IniFile(Scene.AppPath + "Engine.ini");
+                try
+                {
+                    Press(Keys.F11);
+                    Assert.Equal(Screen.PrimaryScreen.Bounds.Height, Gfx.Scr.Display.Height);
+                    Assert.True(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
 
-                Press(Keys.F11);
-                Assert.Equal(new Rectangle(0, 0, 640, 480), Gfx.Scr.Display);
-                Assert.False(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
-            }
-            finally
-            {
-                Gfx.Scr.Fullscreen(false);
-                Directory.Delete(Scene.AppPath, true);
-                Scene.AppPath = appPath;
-            }
+                    Press(Keys.F11);
+                    Assert.Equal(new Rectangle(0, 0, 640, 480), Gfx.Scr.Display);
+                    Assert.False(new Ini.IniFile(Scene.AppPath + "Engine.ini").ReadBool("Screen", "FullScreen"));
+                }
+                finally
+                {
+                    Gfx.Scr.Fullscreen(false);
+                }
+            });
         }
 
         [Fact]
