@@ -167,9 +167,10 @@ public static class Map
             }
             else
             {
-                // Any other name leaves the stream positioned before that record's data, so the
-                // records after it are read from the wrong offsets.
+                // Any other name has its 10 data bytes skipped, so the records after it still read
+                // from the right offsets.
                 MessageBox.Show("Unknown object type!");
+                objfilestream.Seek(10, SeekOrigin.Current);
             }
         }
         objfilestream.Close();

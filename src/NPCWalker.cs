@@ -441,7 +441,7 @@ public abstract class NPCWalker : NPCActor
                                         wayRight = !Map.isBlocking(tx + 1, ty);
                                         break;
                                     default:
-                                        state = STATE_IDLE;
+                                        if (!wayForward) state = STATE_IDLE;
                                         break;
                                 }
 
@@ -454,8 +454,8 @@ public abstract class NPCWalker : NPCActor
                                 {
                                     if (Gfx.rnd.Next(0, 3) == 0)
                                     {
-                                        wayLeft = !lastWayLeft;
-                                        wayRight = !lastWayRight;
+                                        wayLeft = wayLeft && !lastWayLeft;
+                                        wayRight = wayRight && !lastWayRight;
                                         wayForward = false;
                                     }
                                 }

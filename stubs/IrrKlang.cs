@@ -1,6 +1,7 @@
 // Stand-in for the irrKlang sound engine (IrrKlang namespace): this machine has no sound device,
 // so nothing is heard. Play2D/Play3D still open every file through the added file factories and
-// read it, as the real engine does; a name that can't be opened gives null.
+// read it, as the real engine does; a name that can't be opened gives null, and so does a sound
+// that is neither looped nor started paused, which the caller can't track.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,7 +66,7 @@ namespace IrrKlang
 
         public ISound Play3D(string soundFileName, float posX, float posY, float posZ, bool playLooped = false, bool startPaused = false)
         {
-            if (!Load(soundFileName)) return null;
+            if (!Load(soundFileName) || !(playLooped || startPaused)) return null;
             ISound sound = new ISound();
             sound.Looped = playLooped;
             sound.Paused = startPaused;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using CodenameZ;
 using CodenameZ_IncompleteOperation;
@@ -97,6 +98,42 @@ namespace CodenameZ.Tests
             Assert.Contains(plain, Actor.item);
             plain.DealDamage(31);
             Assert.DoesNotContain(plain, Actor.item);
+
+            // A blast that kills an actor still reaches the last live actor after it.
+            Actor first = Actor.AddActor("npc_zombie", 200, 296);
+            var fillers = new List<Actor>();
+            while (Array.IndexOf(Actor.item, null) >= 0) fillers.Add(Actor.AddActor("obj_barrel", 264, 296));
+            Actor last = Actor.AddActor("npc_zombie", 212, 296);
+            int health = last.Health;
+            Actor.HurtCircle(200, 296, 16, 200);
+            fillers.ForEach(f => f.Destroy());
+            last.Destroy();
+            Assert.DoesNotContain(first, Actor.item);
+            Assert.Equal(health - 50, last.Health);
+        }
+
+        [Fact]
+        public void PlayerSidestepsRoundACornerButNeverIntoAWall()
+        {
+            var player = Game.Load();
+            player.Teleport(3, 7);
+            int x = player.x, y = player.y;
+            // A blasted wall's ragged edge: blocked ahead on both axes, and one pixel up-left.
+            var wall = new[] { new Point(x + 5, y + 4), new Point(x + 4, y + 5), new Point(x - 5, y - 5) };
+            Game.Locked(() =>
+            {
+                foreach (Point p in wall) Gfx.mapMask_fast.SetPixelRGB(p.X, p.Y, 0, 0, 9);
+                try
+                {
+                    player.InputMove(2.0 / player.MoveSpeed, Math.PI / 4);
+                    Assert.Equal(new Point(x + 1, y - 1), new Point(player.x, player.y));
+                }
+                finally
+                {
+                    foreach (Point p in wall) Gfx.mapMask_fast.SetPixelRGB(p.X, p.Y, 0, 0, 0);
+                    player.Teleport(1, 7);
+                }
+            });
         }
 
         [Fact]

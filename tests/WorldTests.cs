@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using CodenameZ;
 using CodenameZ_IncompleteOperation;
+using IrrKlang;
 using Xunit;
 
 namespace CodenameZ.Tests
@@ -54,6 +56,50 @@ namespace CodenameZ.Tests
             Actor bomb = Assert.Single(Actor.item, a => a is exp_time_bomb);
             bomb.Destroy();
             Assert.Equal(0, Weapon.item[Weapon.WEAP_DETPACK].ammo);
+        }
+
+        [Fact]
+        public void EachShotKeepsItsOwnSound()
+        {
+            var player = Game.Load();
+            SoundEngine.Init();
+            Scene.snd = new ISoundEngine();
+            Scene.snd.AddFileFactory(new MyIrrKlangFileFactory());
+            FieldInfo slots = typeof(Projectile).GetField("item", BindingFlags.NonPublic | BindingFlags.Static);
+            FieldInfo sound = typeof(Projectile).GetField("sound", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<ISound> soundOfTheShot = () => (ISound)sound.GetValue(Array.Find((Projectile[])slots.GetValue(null), p => p.active));
+            Action land = () => { for (int i = 0; i < 20 && Projectile.CountActive > 0; i++) Projectile.Update(0.02); };
+            try
+            {
+                Game.Locked(() =>
+                {
+                    land();
+                    // A rocket flies with a looped sound, into a barrel on open floor.
+                    Actor barrel = Actor.AddActor("obj_barrel", 200, 296);
+                    Projectile.AddProjectile(168, 296, 0, player, Projectile.ROCKET);
+                    ISound flight = soundOfTheShot();
+                    Assert.True(flight.Looped && !flight.Paused);
+                    land();
+                    Assert.DoesNotContain(barrel, Actor.item);
+
+
+                    // A pistol shot's impact sound stays where it hit while the next shot flies.
+                    Projectile.AddProjectile(player.x, player.y, Math.PI, player, Projectile.DESERT);
+                    Projectile.Update(0.02);
+                    ISound impact = soundOfTheShot();
+                    Vector3D where = impact.Position;
+                    land();
+                    Projectile.AddProjectile(player.x + 64, player.y, Math.PI, player, Projectile.DESERT);
+                    Projectile.Update(0.01);
+                    Assert.Equal(where, impact.Position);
+                    land();
+                    Assert.Equal(0, Projectile.CountActive);
+                });
+            }
+            finally
+            {
+                Scene.snd = null;
+            }
         }
 
         [Fact]

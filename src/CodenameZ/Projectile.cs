@@ -133,8 +133,8 @@ namespace CodenameZ {
         #endregion
 
 		/// <summary>
-		/// Every field is reset here, because slots are reused. light and sound are set only for
-		/// rockets, so other types may keep those references from an earlier use of the slot.
+		/// Every field is reset here, because slots are reused. light is set only for rockets, so
+		/// other types may keep that reference from an earlier use of the slot.
 		/// </summary>
 		public void ResetProjectile(int startX, int startY, double dir, Actor newOwner, int newType = ROCKET) 
 		{
@@ -150,6 +150,7 @@ namespace CodenameZ {
 			lastX = startX;
 			lastY = startY;
 			suicide = 0;
+			sound = null;
 
 			switch (type)
 			{
@@ -167,9 +168,10 @@ namespace CodenameZ {
 					light.Radius = 20;
                     if (Scene.snd != null)
                     {
-                        sound = Scene.snd.Play3D("sfx/weap_rocket/fly.ogg", (float)dx, (float)dy, 0.0F);
+                        sound = Scene.snd.Play3D("sfx/weap_rocket/fly.ogg", (float)dx, (float)dy, 0.0F, true, true);
                         sound.PlaybackSpeed = (float)Scene.gmSpeed;
                         sound.Looped = true;
+                        sound.Paused = false;
                     }
 					break;
 				case MINIGUN:

@@ -401,7 +401,7 @@ namespace CodenameZ
 
                     #region Fade
                     // A 196/255 black overlay dims the loading text.
-                    Gfx.workfield.FillRectangle(new SolidBrush(Color.FromArgb(196, 0, 0, 0)), Gfx.Scr.Render);
+                    using (SolidBrush fade = new SolidBrush(Color.FromArgb(196, 0, 0, 0))) Gfx.workfield.FillRectangle(fade, Gfx.Scr.Render);
           
                     #endregion
 
@@ -452,7 +452,7 @@ namespace CodenameZ
 
                     // draw
                     Gfx.workfield.DrawImage(Gfx.bg_intro_vblogo, Gfx.Scr.Render, Gfx.Scr.Render, GraphicsUnit.Pixel);
-                    Gfx.workfield.FillRectangle(new SolidBrush(Color.FromArgb((int)(intro_anim_fade * 255), 0, 0, 0)), Gfx.Scr.Render);
+                    using (SolidBrush fade = new SolidBrush(Color.FromArgb((int)(intro_anim_fade * 255), 0, 0, 0))) Gfx.workfield.FillRectangle(fade, Gfx.Scr.Render);
 
                     // if the user wants to skip, move on already
                     if (Scene.useJoystick)
@@ -702,7 +702,7 @@ namespace CodenameZ
                         intro_anim_state++;
                     }
 
-                    Gfx.workfield.FillRectangle(new SolidBrush(Color.FromArgb((int)(intro_anim_fade * 255), 0, 0, 0)), Gfx.Scr.Render);
+                    using (SolidBrush fade = new SolidBrush(Color.FromArgb((int)(intro_anim_fade * 255), 0, 0, 0))) Gfx.workfield.FillRectangle(fade, Gfx.Scr.Render);
 
                     #endregion
                     break;
@@ -740,7 +740,7 @@ namespace CodenameZ
 
                     #region Render to backbuffer
                     Gfx.workfield.DrawImage(Gfx.bmp_menuback, Gfx.Scr.Render, Gfx.Scr.Render, GraphicsUnit.Pixel);
-                    Gfx.workfield.FillRectangle(new SolidBrush(Color.FromArgb(120, 0, 0, 0)), Gfx.Scr.Render);
+                    using (SolidBrush fade = new SolidBrush(Color.FromArgb(120, 0, 0, 0))) Gfx.workfield.FillRectangle(fade, Gfx.Scr.Render);
                     Gfx.workfield.DrawImage(Gfx.bg_game_end, Gfx.Scr.Render, Gfx.Scr.Render, GraphicsUnit.Pixel);
                     Gfx.DrawString(4, Gfx.Scr.RenderH - 10, useJoystick ? "Press [A] to quit" : "Press [ESC] to quit", 0);
                     #endregion

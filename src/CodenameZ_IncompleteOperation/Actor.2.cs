@@ -204,7 +204,7 @@ namespace CodenameZ_IncompleteOperation
         protected ISound MakeSound2D ( BasicStructs.SndInfo snd, bool loop = false ) {
             if (Scene.snd != null) {
                 string file_path = "sfx/" + snd.File;
-                ISound aSound = Scene.snd.Play3D(file_path, (float)dx, (float)dy, 0.0f, false, true);
+                ISound aSound = Scene.snd.Play2D(file_path, false, true);
                 if (aSound != null) {
                     aSound.Volume = snd.Volume;
                     aSound.PlaybackSpeed = (float)Scene.gmSpeed;
@@ -261,7 +261,8 @@ namespace CodenameZ_IncompleteOperation
                     // Damage falls off linearly: at half the radius an actor takes half the
                     // amount; at the rim it gets 0, which DealDamage ignores.
                     if (c <= r) ac.DealDamage((int)((1.0 - (Math.Sqrt(c) / radius)) * ammount));
-                    i++;
+                    // An actor killed here has already left active_items, so it is not counted.
+                    if (Actor.item[t] != null) i++;
                 }
             }
         }
@@ -357,7 +358,7 @@ namespace CodenameZ_IncompleteOperation
         /// Draws a healthbar over the actor's head.
         /// </summary>
         protected void DrawHealthBar () {
-            Gfx.workfield.DrawRectangle(new Pen(Color.Black),
+            using (Pen border = new Pen(Color.Black)) Gfx.workfield.DrawRectangle(border,
                     new Rectangle(Gfx.mapLeft + x - 8, Gfx.mapTop + y - 12, 16, 2)
                     );
             int healthX = Gfx.mapLeft + x - 7;
@@ -366,7 +367,7 @@ namespace CodenameZ_IncompleteOperation
             Color drawColor = Color.FromArgb(255, 0, 0);
             // Scales health to the 14-pixel inner bar, e.g. 50 of 100 gives 7 pixels.
             healthRemaining = (int)(((double)healthRemaining / (double)HealthLimit) * 14.0);
-            Gfx.workfield.DrawLine(new Pen(drawColor), healthX, healthY, healthX + healthRemaining, healthY);
+            using (Pen bar = new Pen(drawColor)) Gfx.workfield.DrawLine(bar, healthX, healthY, healthX + healthRemaining, healthY);
         }
 
         /// <summary>

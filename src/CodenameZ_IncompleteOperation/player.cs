@@ -156,7 +156,7 @@ namespace CodenameZ_IncompleteOperation
                 new Rectangle(Gfx.mapLeft + x - 5, Gfx.mapTop + y - 5, 11, 11),
                 srcX, srcY, 11, 11, GraphicsUnit.Pixel
                 );
-            if (GodMode) Gfx.workfield.DrawEllipse(new Pen(Color.FromArgb(70, 255, 222, 0)),
+            if (GodMode) using (Pen halo = new Pen(Color.FromArgb(70, 255, 222, 0))) Gfx.workfield.DrawEllipse(halo,
                 new Rectangle(Gfx.mapLeft + x - 7, Gfx.mapTop + y - 7, 15, 15));
         }
 
@@ -194,7 +194,7 @@ namespace CodenameZ_IncompleteOperation
                     // corners.
                     if (!CheckCollision(t_x, this.y - 1, true, true)) { dx += d_x; dy = this.y - 1; }
                     else if (!CheckCollision(t_x, this.y + 1, true, true)) { dx += d_x; dy = this.y + 1; }
-                    if (!CheckCollision(this.x - 1, t_y, true, true)) { dx = this.x - 1; dy += d_y; }
+                    else if (!CheckCollision(this.x - 1, t_y, true, true)) { dx = this.x - 1; dy += d_y; }
                     else if (!CheckCollision(this.x + 1, t_y, true, true)) { dx = this.x + 1; dy += d_y; }
                 }
                 // The integer position follows the precise one each step, so the next step tests
