@@ -1,7 +1,8 @@
 // Stand-in for Managed DirectX DirectInput (Microsoft.DirectX.DirectInput): this machine has no
 // game controller. Manager.GetDevices lists the devices attached to the stand-in: none, unless a
 // test attaches a virtual one (Manager.Attached) and sets its state and buttons. Started
-// force-feedback effects are counted on that device.
+// force-feedback effects are counted on that device, which plays the effect types in its Effects
+// list; an effect disposed after its device throws.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -40,6 +41,7 @@ namespace Microsoft.DirectX.DirectInput
         public Guid InstanceGuid = Guid.NewGuid();
         public string ProductName = "Virtual gamepad";
         public JoystickState State = new JoystickState();
+        public List<EffectType> Effects = new List<EffectType> { EffectType.ConstantForce };
         public int EffectsStarted;
     }
 
@@ -82,6 +84,7 @@ namespace Microsoft.DirectX.DirectInput
     {
         public DeviceInstance DeviceInformation;
         public DeviceProperties Properties = new DeviceProperties();
+        public bool Disposed;
 
         public Device(Guid instance)
         {
@@ -114,10 +117,13 @@ namespace Microsoft.DirectX.DirectInput
 
         public EffectInformation[] GetEffects(EffectType type)
         {
-            return new[] { new EffectInformation { EffectType = (int)EffectType.ConstantForce, EffectGuid = Guid.NewGuid() } };
+            return DeviceInformation.Effects.ConvertAll(e => new EffectInformation { EffectType = (int)e, EffectGuid = Guid.NewGuid() }).ToArray();
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            Disposed = true;
+        }
     }
 
     public class ConstantForce
@@ -156,6 +162,9 @@ namespace Microsoft.DirectX.DirectInput
             device.DeviceInformation.EffectsStarted += iterations;
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (device.Disposed) throw new ObjectDisposedException("Device", "The effect's device was disposed first");
+        }
     }
 }

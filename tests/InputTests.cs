@@ -267,6 +267,12 @@ namespace CodenameZ.Tests
 
                 Input.Joystick.ForceFeedback();
                 Assert.Equal(1, pad.EffectsStarted);
+
+                // Grabbed again, a pad that plays no constant force gives no jolt.
+                pad.Effects.Clear();
+                Assert.True(Input.Joystick.GrabDevice());
+                Input.Joystick.ForceFeedback();
+                Assert.Equal(1, pad.EffectsStarted);
             }
             finally
             {

@@ -79,8 +79,10 @@ namespace DirectInputWrapper
         /// <param name="Parent">The parent window.</param>
         public static bool Initialize(Control Parent)
         {
-            // Initialize may be called again, so any earlier devices are released first and the
-            // enumeration below starts from empty slots.
+            // Initialize may be called again, so any earlier effects and then their devices are
+            // released first and the enumeration below starts from empty slots.
+            DisposeForces();
+
             if(device1 != null)
             {
                 device1.Dispose();
@@ -107,9 +109,6 @@ namespace DirectInputWrapper
                     device2 = new Device(i.InstanceGuid);
                 }
             }
-
-            // Make sure to clear the forces first.
-            DisposeForces();
 
             // Fresh dictionaries are needed because DisposeForces nulls both, and InitializeDevice
             // adds into them without a null check.
@@ -241,6 +240,15 @@ namespace DirectInputWrapper
 
                     ForceList.Add(ForceType.HardRumble, InitializeForce(Dev, EffectType.ConstantForce, Axis, 10000,
                                                   EffectFlags.Spherical | EffectFlags.ObjectOffsets, 2000000));
+
+                    // A type the device cannot play came back null and is left out of the list.
+                    foreach(ForceType t in new List<ForceType>(ForceList.Keys))
+                    {
+                        if(ForceList[t] == null)
+                        {
+                            ForceList.Remove(t);
+                        }
+                    }
                 }
             }
             catch(Exception e)
@@ -257,9 +265,8 @@ namespace DirectInputWrapper
             // Dispose P1 forces.
             if(P1Forces != null)
             {
-                // Effects must be disposed before the devices they belong to are replaced, which
-                // is why Initialize calls this after enumeration but before new effects are
-                // created.
+                // Effects must be disposed before the devices they belong to, which is why
+                // Initialize calls this before it disposes the devices.
                 foreach(EffectObject e in P1Forces.Values)
                 {
                     e.Dispose();
@@ -329,8 +336,7 @@ namespace DirectInputWrapper
             EffectObject Retur = null;
 
             // If several supported effects share the requested type code, the last match wins; if
-            // none match, null is returned and stored in the list, which SendForce would then
-            // dereference.
+            // none match, null is returned and InitializeDevice leaves that type out.
             foreach(EffectInformation d in Dev.GetEffects(EffectType.All))
             {
                 // If the type of Effect code we found matches the effect code we're looking for, initialize the effect.
@@ -341,7 +347,7 @@ namespace DirectInputWrapper
                     // Initialization.
                     e.SetDirection(new int[Axis.Length]);
                     // Gain 10000 below is full scale, so Magnitude alone sets the strength.
-                    e.SetAxes(new int[1]);
+                    e.SetAxes(Axis);
                     e.EffectType = Type;
                     e.ConditionStruct = new Condition[Axis.Length];
                     e.Duration = Duration;
