@@ -33,9 +33,8 @@ using System.Drawing.Imaging;
 		if (width % 4 != 0) {
 			width = 4 * (width / 4 + 1);
 		}
-		// Premultiplied ARGB: colour channels are expected to already be scaled by alpha, so
-		// raising colour above alpha gives values outside what that format allows.
-		bitmapData = workingBitmap.LockBits(bounds, ImageLockMode.ReadWrite, PixelFormat.Format32bppPArgb);
+		// Straight ARGB: colour channels are read and written as they are, apart from alpha.
+		bitmapData = workingBitmap.LockBits(bounds, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 		pBase = (byte*)bitmapData.Scan0.ToPointer();
 	}
 

@@ -162,6 +162,9 @@ public static class Gfx
     {
       MessageBox.Show(e.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
       Application.Exit();
+      Scene.KillApp = true;
+      res.Close();
+      return;
     }
     res.Close();
 
@@ -262,7 +265,7 @@ public static class Gfx
     {
       fpsLastTick = curTick;
       fpsLastCount = fpsCount;
-      fpsCount = 0;
+      fpsCount = 1;
     }
     else fpsCount++;
   }
@@ -282,8 +285,8 @@ public static class Gfx
       if (fxNightvision)
       {
         Point endPoint = Trace(startX, startY, Scene.player.Dir);
-        Pen sight = new Pen(Color.FromArgb(60, 85, 255, 85));
-        workfield.DrawLine(sight, mapLeft + startX, mapTop + startY, mapLeft + endPoint.X, mapTop + endPoint.Y);
+        using (Pen sight = new Pen(Color.FromArgb(60, 85, 255, 85)))
+          workfield.DrawLine(sight, mapLeft + startX, mapTop + startY, mapLeft + endPoint.X, mapTop + endPoint.Y);
       }
       else if (fxSonar)
       {
@@ -425,8 +428,8 @@ public static class Gfx
       int startX = Scene.player.x + (int)(Math.Cos(Scene.player.Dir) * Scene.player.GunOffset.x + Math.Cos(Scene.player.Dir + PIx50) * Scene.player.GunOffset.y);
       int startY = Scene.player.y + (int)(Math.Sin(Scene.player.Dir) * Scene.player.GunOffset.x + Math.Sin(Scene.player.Dir + PIx50) * Scene.player.GunOffset.y);
       Point endPoint = Trace(startX, startY, Scene.player.Dir);
-      Pen sight = new Pen(Color.FromArgb(100, 255, 0, 0));
-      workfield.DrawLine(sight, mapLeft + startX, mapTop + startY, mapLeft + endPoint.X, mapTop + endPoint.Y);
+      using (Pen sight = new Pen(Color.FromArgb(100, 255, 0, 0)))
+        workfield.DrawLine(sight, mapLeft + startX, mapTop + startY, mapLeft + endPoint.X, mapTop + endPoint.Y);
     }
 
     //oszlopok
@@ -499,7 +502,7 @@ public static class Gfx
           workfield_bmp.SetPixel(x, y + 1, Color.Black);
           workfield_bmp.SetPixel(x, y - 1, Color.Black);
         }
-        workfield.DrawEllipse(new Pen(Color.FromArgb(l.r, l.g, l.b)), new Rectangle(x - l.radius, y - l.radius, l.radius * 2, l.radius * 2));
+        using (Pen pen = new Pen(Color.FromArgb(l.r, l.g, l.b))) workfield.DrawEllipse(pen, new Rectangle(x - l.radius, y - l.radius, l.radius * 2, l.radius * 2));
         listed++;
       }
     }
@@ -516,7 +519,7 @@ public static class Gfx
       {
         int x = t.x + mapLeft;
         int y = t.y + mapTop;
-        workfield.DrawRectangle(new Pen(Color.FromArgb(50, 255, 0, 255), 1), new Rectangle(x - t.CollisionRadius, y - t.CollisionRadius, t.CollisionRadius * 2, t.CollisionRadius * 2));
+        using (Pen pen = new Pen(Color.FromArgb(50, 255, 0, 255), 1)) workfield.DrawRectangle(pen, new Rectangle(x - t.CollisionRadius, y - t.CollisionRadius, t.CollisionRadius * 2, t.CollisionRadius * 2));
         listed++;
       }
     }
@@ -759,7 +762,7 @@ public static class Gfx
       int papa = rndfst.Next(Scr.RenderW);
       int murphy = rndfst.Next(0, Scr.RenderH);
       int donkey_kang = rndfst.Next(3);
-      ptr_lightmap = ptr_render + murphy * stride_lightmap + papa * 3 + donkey_kang;
+      ptr_lightmap = ptr_render + murphy * stride_lightmap + papa * 4 + donkey_kang;
       int kongtroopa = *ptr_lightmap + purple_rain[donkey_kang];
       if (kongtroopa > 255)
       {
@@ -800,7 +803,7 @@ public static class Gfx
       // The ring alpha fades from 85 at radius 0 to 0 at 120. At radius 60 it is (255 − 127) / 3 =
       // 42. The ring is centred on the screen middle, which is where the camera keeps the player.
       int alpha = (255 - (sonar_radius * 255) / 120) / 3;
-      workfield.DrawEllipse(new Pen(Color.FromArgb(alpha, 255, 255, 255)), new Rectangle((Gfx.Scr.RenderW / 2) - radius, (Gfx.Scr.RenderH / 2) - radius, radius * 2, radius * 2));
+      using (Pen pen = new Pen(Color.FromArgb(alpha, 255, 255, 255))) workfield.DrawEllipse(pen, new Rectangle((Gfx.Scr.RenderW / 2) - radius, (Gfx.Scr.RenderH / 2) - radius, radius * 2, radius * 2));
     }
     workfield_fast.LockImage();
     wf_lightmap_fast.LockImage();
@@ -846,7 +849,7 @@ public static class Gfx
     }
     if (!firstRun)
     {
-      RenderGameSonarLine(temp_line_new.X, temp_line_new.Y, llxproc, llyproc);
+      RenderGameSonarLine(temp_line_new.X, temp_line_new.Y, temp_line_old.X, temp_line_old.Y);
     }
     int temp_drawn = 0;
     for (int i = 0, max = Actor.Count, maxLoop = Actor.CountActive; i < max && temp_drawn != maxLoop; i++)
@@ -1167,7 +1170,7 @@ public static class Gfx
             renderScaleR = (j + lice) * 800 / lice;
             if (renderScaleR > 1500) renderScaleR = 1500;
             int t = renderScaleR % 100;
-            mapWallTile1_fast.GetPixelRGB(rl3, renderScaleR / 100 + 1, ref r, ref g, ref b);
+            mapWallTile1_fast.GetPixelRGB(rl3, Math.Min(renderScaleR / 100 + 1, 15), ref r, ref g, ref b);
             r2 = r * t / 100;
             g2 = g * t / 100;
             b2 = b * t / 100;
@@ -1226,7 +1229,7 @@ public static class Gfx
         if (down >= Gfx.Scr.RenderH) down = Gfx.Scr.RenderH - 1;
         for (int x2 = left; x2 <= right; x2++)
         {
-          for (int y2 = up; y2 < down; y2++)
+          for (int y2 = up; y2 <= down; y2++)
           {
             workfield_fast.GetPixelRGB(x2, y2, ref r, ref g, ref b);
             mr += r;
@@ -1296,18 +1299,18 @@ public static class Gfx
     if (showInventory)
     {
       // PlayerInventoryDraw
-      workfield.FillRectangle(
-        new SolidBrush(Color.FromArgb(128, 0, 0, 0)),
+      using (SolidBrush shade = new SolidBrush(Color.FromArgb(128, 0, 0, 0))) workfield.FillRectangle(
+        shade,
         Gfx.Scr.Render
         );
       int inv_rad = 38;
-      workfield.DrawEllipse(new Pen(Color.FromArgb(40, 255, 255, 255), 1f), new Rectangle(Gfx.Scr.RenderWp2 - inv_rad, Gfx.Scr.RenderHp2 - inv_rad, inv_rad * 2, inv_rad * 2));
+      using (Pen pen = new Pen(Color.FromArgb(40, 255, 255, 255), 1f)) workfield.DrawEllipse(pen, new Rectangle(Gfx.Scr.RenderWp2 - inv_rad, Gfx.Scr.RenderHp2 - inv_rad, inv_rad * 2, inv_rad * 2));
       // Maps the player direction to one of 8 wheel slots, using the same angular layout as the
       // slot positions drawn below.
       gmInventoryIndex = (((int)((Scene.player.Dir + PIx12) / PIx2 * 8)) + 2) % 8;
       double temp_cos = Math.Cos(gmInventoryIndex * PIx25 - PIx50);
       double temp_sin = Math.Sin(gmInventoryIndex * PIx25 - PIx50);
-      workfield.DrawLine(new Pen(Color.FromArgb(128, 255, 255, 255), 1f),
+      using (Pen pen = new Pen(Color.FromArgb(128, 255, 255, 255), 1f)) workfield.DrawLine(pen,
         Gfx.Scr.RenderWp2 + (int)(temp_cos * 10),
         Gfx.Scr.RenderHp2 + (int)(temp_sin * 10),
         Gfx.Scr.RenderWp2 + (int)(temp_cos * (inv_rad - 10)),
@@ -1320,12 +1323,12 @@ public static class Gfx
         j = 0;
         if (gmInventoryIndex == i)
         {
-          workfield.FillEllipse(new SolidBrush(Color.FromArgb(255, 128, 128, 128)), new Rectangle(x - 5, y - 5, 10, 10));
-          workfield.FillEllipse(new SolidBrush(Color.FromArgb(255, 180, 0, 0)), new Rectangle(x - 4, y - 4, 8, 8));
+          using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 128, 128, 128))) workfield.FillEllipse(brush, new Rectangle(x - 5, y - 5, 10, 10));
+          using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 180, 0, 0))) workfield.FillEllipse(brush, new Rectangle(x - 4, y - 4, 8, 8));
         }
         else
         {
-          workfield.FillEllipse(new SolidBrush(Color.FromArgb(255, 128, 128, 128)), new Rectangle(x - 4, y - 4, 8, 8));
+          using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 128, 128, 128))) workfield.FillEllipse(brush, new Rectangle(x - 4, y - 4, 8, 8));
         }
         // The label offsets keep text clear of the dot. Top and bottom slots are centred (j = 1),
         // the right side is left-aligned, and the left side (j = 2) is right-aligned.
@@ -1408,7 +1411,7 @@ public static class Gfx
       }
       if (laggAlpha != 0)
       {
-        workfield.FillEllipse(new SolidBrush(Color.FromArgb(laggAlpha, 255, 0, 0)), new Rectangle(Gfx.Scr.RenderW - 25, 15, 20, 20));
+        using (SolidBrush brush = new SolidBrush(Color.FromArgb(laggAlpha, 255, 0, 0))) workfield.FillEllipse(brush, new Rectangle(Gfx.Scr.RenderW - 25, 15, 20, 20));
       }
 
       if (showDebug != 0)
@@ -1418,8 +1421,8 @@ public static class Gfx
         switch (showDebug)
         {
           case 1:
-            workfield.FillRectangle(new SolidBrush(Color.FromArgb(80, 220, 0, 0)), new Rectangle(0, 0, Scr.RenderW, 47));
-            workfield.FillRectangle(new SolidBrush(Color.FromArgb(40, 220, 0, 0)), new Rectangle(2, 37, Scr.RenderW - 4, 9));
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(80, 220, 0, 0))) workfield.FillRectangle(brush, new Rectangle(0, 0, Scr.RenderW, 47));
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(40, 220, 0, 0))) workfield.FillRectangle(brush, new Rectangle(2, 37, Scr.RenderW - 4, 9));
 
             Gfx.DevDrawCheckbox(3, 3, Scene.devDebugMode);
             Gfx.DevDrawRadioButton(3, 11, devViewMode == 2);
@@ -1498,6 +1501,8 @@ public static class Gfx
             workfield.DrawEllipse(penWhite, new Rectangle(52, 12, 41, 41));
             workfield.DrawLine(penWhite, 73, 33, joyX, joyY);
             workfield_bmp.SetPixel(joyX, joyY, Color.White);
+            penWhite.Dispose();
+            penBlack.Dispose();
             debugText = Input.Joystick.DebugStatusReport();
             // The text starts below the two 41 px stick diagrams drawn above.
             yOffset = 2 + 7 + 48;
@@ -1524,16 +1529,16 @@ public static class Gfx
 
   private static void DevDrawRadioButton(int x, int y, bool active)
   {
-    workfield.FillEllipse(new SolidBrush(Color.FromArgb(150, 150, 150)), new Rectangle(x, y - 1, 8, 8));
-    SolidBrush sb = active ? new SolidBrush(Color.FromArgb(220, 0, 0)) : new SolidBrush(Color.FromArgb(100, 100, 100));
-    workfield.FillEllipse(sb, new Rectangle(x + 1, y, 6, 6));
+    using (SolidBrush brush = new SolidBrush(Color.FromArgb(150, 150, 150))) workfield.FillEllipse(brush, new Rectangle(x, y - 1, 8, 8));
+    using (SolidBrush sb = active ? new SolidBrush(Color.FromArgb(220, 0, 0)) : new SolidBrush(Color.FromArgb(100, 100, 100)))
+      workfield.FillEllipse(sb, new Rectangle(x + 1, y, 6, 6));
   }
 
   private static void DevDrawCheckbox(int x, int y, bool active)
   {
-    workfield.FillRectangle(new SolidBrush(Color.FromArgb(150, 150, 150)), new Rectangle(x, y - 1, 8, 8));
-    SolidBrush sb = active ? new SolidBrush(Color.FromArgb(220, 0, 0)) : new SolidBrush(Color.FromArgb(100, 100, 100));
-    workfield.FillRectangle(sb, new Rectangle(x + 1, y, 6, 6));
+    using (SolidBrush brush = new SolidBrush(Color.FromArgb(150, 150, 150))) workfield.FillRectangle(brush, new Rectangle(x, y - 1, 8, 8));
+    using (SolidBrush sb = active ? new SolidBrush(Color.FromArgb(220, 0, 0)) : new SolidBrush(Color.FromArgb(100, 100, 100)))
+      workfield.FillRectangle(sb, new Rectangle(x + 1, y, 6, 6));
   }
 
   public static void RenderBufferToForm()
@@ -1605,7 +1610,7 @@ public static class Gfx
 
     for (int i = 0; i < path.Length - 1; i++)
     {
-      workfield.DrawLine(new Pen(Color.FromArgb(0, 30, 128)), mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
+      using (Pen pen = new Pen(Color.FromArgb(0, 30, 128))) workfield.DrawLine(pen, mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
     }
   }
 
@@ -1613,12 +1618,12 @@ public static class Gfx
   {
     for (int i = 0; i < path.Length; i++)
     {
-      workfield.DrawEllipse(new Pen(Color.FromArgb(200, 255, 255, 255), 5), new Rectangle(mapLeft + path[i].X * 16 + 8 - 1, mapTop + path[i].Y * 16 + 8 - 1, 2, 2));
+      using (Pen pen = new Pen(Color.FromArgb(200, 255, 255, 255), 5)) workfield.DrawEllipse(pen, new Rectangle(mapLeft + path[i].X * 16 + 8 - 1, mapTop + path[i].Y * 16 + 8 - 1, 2, 2));
     }
     for (int i = 0; i < path.Length - 1; i++)
     {
-      workfield.DrawLine(new Pen(Color.FromArgb(100, 255, 255, 255), 5), mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
-      workfield.DrawLine(new Pen(Color.FromArgb(100, 0, 30, 128), 3), mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
+      using (Pen pen = new Pen(Color.FromArgb(100, 255, 255, 255), 5)) workfield.DrawLine(pen, mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
+      using (Pen pen = new Pen(Color.FromArgb(100, 0, 30, 128), 3)) workfield.DrawLine(pen, mapLeft + path[i].X * 16 + 8, mapTop + path[i].Y * 16 + 8, mapLeft + path[i + 1].X * 16 + 8, mapTop + path[i + 1].Y * 16 + 8);
     }
   }
 
@@ -1638,7 +1643,7 @@ public static class Gfx
 
   public static void scrDrawLine(int x1, int y1, int x2, int y2, Color color, int width = 1)
   {
-    workfield.DrawLine(new Pen(color, width), mapLeft + x1, mapTop + y1, mapLeft + x2, mapTop + y2);
+    using (Pen pen = new Pen(color, width)) workfield.DrawLine(pen, mapLeft + x1, mapTop + y1, mapLeft + x2, mapTop + y2);
   }
 
   public static void DrawPixel(int x, int y, Color color)
@@ -1759,7 +1764,7 @@ public static class Gfx
     bool isDraw = true;
     int index = 0;
 
-    int maxLoop = dist == 0 ? 10000 : (int)((scaleX * scaleX + scaleY * scaleY) / dist);
+    int maxLoop = dist == 0 ? 10000 : (int)(dist / Math.Sqrt(scaleX * scaleX + scaleY * scaleY));
 
     do
     {
@@ -1814,7 +1819,7 @@ public static class Gfx
     int tempY = 0;
     int index = 0;
 
-    int maxLoop = dist == 0 ? 10000 : (int)((scaleX * scaleX + scaleY * scaleY) / dist);
+    int maxLoop = dist == 0 ? 10000 : (int)(dist / Math.Sqrt(scaleX * scaleX + scaleY * scaleY));
 
     do
     {
@@ -2378,9 +2383,9 @@ public static class Gfx
       // Smut darkens the four neighbours on the wall layer by 64 per channel.
       if (smut)
       {
-        if (1 < x) mapWall_fast.SubPixelRGB(x - 1, y, 64, 64, 64);
+        if (0 < x) mapWall_fast.SubPixelRGB(x - 1, y, 64, 64, 64);
         if (x < mapBmpWidth - 1) mapWall_fast.SubPixelRGB(x + 1, y, 64, 64, 64);
-        if (1 < y) mapWall_fast.SubPixelRGB(x, y - 1, 64, 64, 64);
+        if (0 < y) mapWall_fast.SubPixelRGB(x, y - 1, 64, 64, 64);
         if (y < mapBmpHeight - 1) mapWall_fast.SubPixelRGB(x, y + 1, 64, 64, 64);
       }
     }

@@ -117,6 +117,9 @@ namespace CodenameZ.Tests
                 Assert.True(Gfx.mapIsBlocking(1280, 100));
                 Assert.True(Gfx.mapIsBlocking(5, 100));
                 Assert.False(Gfx.mapIsBlocking(24, 100));
+                // A trace with a distance stops after that many pixels on open floor.
+                Assert.Equal(new Point(123, 120), Gfx.TraceFast(24, 120, 0, 100));
+                Assert.Equal(new Point(7, 7), Gfx.TraceByMap(24, 120, 0, 100));
             });
         }
     }
