@@ -82,7 +82,6 @@ namespace CodenameZ.Tests
                     land();
                     Assert.DoesNotContain(barrel, Actor.item);
 
-
                     // A pistol shot's impact sound stays where it hit while the next shot flies.
                     Projectile.AddProjectile(player.x, player.y, Math.PI, player, Projectile.DESERT);
                     Projectile.Update(0.02);
