@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using CodenameZ;
-using CodenameZ_IncompleteOperation;
 using Xunit;
 
 namespace CodenameZ.Tests

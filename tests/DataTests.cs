@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using CodenameZ;
-using CodenameZ_IncompleteOperation;
 using IrrKlang;
 using VPacKer;
 using Xunit;

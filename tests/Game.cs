@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using CodenameZ;
-using CodenameZ_IncompleteOperation;
 using Xunit;
 
 // The game keeps its state in static classes, so the tests run one at a time.

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using CodenameZ;
-using CodenameZ_IncompleteOperation;
 using IrrKlang;
 using Xunit;
 

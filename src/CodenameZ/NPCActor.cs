@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using IrrKlang;
 
-namespace CodenameZ_IncompleteOperation
+namespace CodenameZ
 {
     public abstract class NPCActor : Actor
     {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Drawing;
 using IrrKlang;
 
-namespace CodenameZ_IncompleteOperation
+namespace CodenameZ
 {
     public abstract partial class Actor
     {

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 using IrrKlang;
 
-namespace CodenameZ_IncompleteOperation
+namespace CodenameZ
 {
     public abstract partial class Actor
     {

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using IrrKlang;
 
-namespace CodenameZ_IncompleteOperation
+namespace CodenameZ
 {
     using System;
 
