@@ -596,36 +596,36 @@ public static class Gfx
             light_g = light.g;
             light_b = light.b;
             int radius2 = light_radius * light_radius;
-            int temp1 = -light_radius, temp2 = light_radius, temp3 = 0, temp4 = 0, temp5 = 0;
+            int start = -light_radius, end = light_radius, right = 0, ySquared = 0, falloff = 0;
             // The row range is clipped to the screen before the loop, so the pixel pointer below
             // never leaves the locked bitmap vertically.
-            if (light_sy + temp1 < 0) temp1 = -light_sy;
-            if (light_sy + temp2 >= Scr.RenderH) temp2 = Scr.RenderH - 1 - light_sy;
-            for (int in_y = temp1; in_y <= temp2; in_y++)
+            if (light_sy + start < 0) start = -light_sy;
+            if (light_sy + end >= Scr.RenderH) end = Scr.RenderH - 1 - light_sy;
+            for (int in_y = start; in_y <= end; in_y++)
             {
-              temp4 = in_y * in_y;
+              ySquared = in_y * in_y;
               // This is the half-width of the disc on this row. The index radius² − y² stays in
               // 0..radius², so the tables cover any radius up to 255. Example: radius 10 and in_y
               // 6 give sqrt(64) = 8, so columns −8..8.
-              temp3 = sqrt_table[radius2 - temp4];
-              temp1 = -temp3;
-              // The column range is clipped the same way per row. temp1 is reused here as the left
+              right = sqrt_table[radius2 - ySquared];
+              start = -right;
+              // The column range is clipped the same way per row. start is reused here as the left
               // edge of the row.
-              if (light_sx + temp1 < 0) temp1 = -light_sx;
-              if (light_sx + temp3 >= Scr.RenderW) temp3 = Scr.RenderW - 1 - light_sx;
+              if (light_sx + start < 0) start = -light_sx;
+              if (light_sx + right >= Scr.RenderW) right = Scr.RenderW - 1 - light_sx;
               // The pixel pointer is set once per row and then advanced one pixel at a time across
               // the clipped span.
               photo_lightmap = (FastBitmapRGBA.PixelData*)
-                (ptr_lightmap + (light_sy + in_y) * stride_lightmap + (light_sx + temp1) * 4);
-              for (int in_x = temp1; in_x <= temp3; in_x++)
+                (ptr_lightmap + (light_sy + in_y) * stride_lightmap + (light_sx + start) * 4);
+              for (int in_x = start; in_x <= right; in_x++)
               {
                 // Falloff is 255 at the light centre and about 0 at the rim. sqrt_table_x255 holds
                 // 255 × distance, so dividing by the radius gives 255 × distance / radius.
-                // Example: radius 100 and distance 50 give 12750 / 100 = 127, so temp5 = 128.
-                temp5 = 255 - sqrt_table_x255[in_x * in_x + temp4] / light_radius;
+                // Example: radius 100 and distance 50 give 12750 / 100 = 127, so falloff = 128.
+                falloff = 255 - sqrt_table_x255[in_x * in_x + ySquared] / light_radius;
                 // Light is added, not blended, so overlapping lights sum. Each channel is scaled
-                // by temp5/256 and clamped at 255 so the byte cannot wrap around.
-                lumen = (*photo_lightmap).blue + (light_b * temp5 >> 8);
+                // by falloff/256 and clamped at 255 so the byte cannot wrap around.
+                lumen = (*photo_lightmap).blue + (light_b * falloff >> 8);
                 if (lumen > 255)
                 {
                   (*photo_lightmap).blue = 255;
@@ -634,7 +634,7 @@ public static class Gfx
                 {
                   (*photo_lightmap).blue = (byte)lumen;
                 }
-                lumen = (*photo_lightmap).green + (light_g * temp5 >> 8);
+                lumen = (*photo_lightmap).green + (light_g * falloff >> 8);
                 if (lumen > 255)
                 {
                   (*photo_lightmap).green = 255;
@@ -643,7 +643,7 @@ public static class Gfx
                 {
                   (*photo_lightmap).green = (byte)lumen;
                 }
-                lumen = (*photo_lightmap).red + (light_r * temp5 >> 8);
+                lumen = (*photo_lightmap).red + (light_r * falloff >> 8);
                 if (lumen > 255)
                 {
                   (*photo_lightmap).red = 255;
@@ -681,43 +681,43 @@ public static class Gfx
     photo_render = (FastBitmapRGBA.PixelData*)ptr_render;
     photo_lightmap = (FastBitmapRGBA.PixelData*)ptr_lightmap;
 
-    // This is the grey-blend weight in the 0..230 range, and field_73 is its complement. At full
+    // This is the grey-blend weight in the 0..230 range, and colourWeight is its complement. At full
     // strength 230 of 255 parts go to the grey average and 25 keep the lit colour.
-    int field_years_in_the_1600 = (int)(dist * 230);
-    int field_73 = 255 - field_years_in_the_1600;
+    int greyWeight = (int)(dist * 230);
+    int colourWeight = 255 - greyWeight;
     if (fxNightvision)
     {
-      int bitch;
-      int puta = 0;
+      int grey;
+      int brightness = 0;
       for (int i = 0; i != totalPixels; i++)
       {
         // In night vision each pixel becomes a green-tinted grey. Red and blue get a quarter of
         // the green value, and every pixel gets ±10 of random noise.
-        bitch = ((*photo_render).red + (*photo_render).green + (*photo_render).blue) / 3;
+        grey = ((*photo_render).red + (*photo_render).green + (*photo_render).blue) / 3;
         // Fully black pixels ignore the lightmap and get a dim noise floor of 54..74, so unlit
         // areas still show grain.
-        if (bitch == 0)
+        if (grey == 0)
         {
-          puta = 54 + rndfst.Next(21);
-          if (puta > 255) puta = 255;
+          brightness = 54 + rndfst.Next(21);
+          if (brightness > 255) brightness = 255;
         }
         else
         {
-          int shiat = (*photo_lightmap).red + (*photo_lightmap).green + (*photo_lightmap).blue + 128;
+          int lightSum = (*photo_lightmap).red + (*photo_lightmap).green + (*photo_lightmap).blue + 128;
           // Scene brightness (offset by 255) is scaled by the light sum (offset by 128), so dark
           // lights still show something. Example: grey 100 and light sum 300 give 355 × 428 / 512
           // = 296, minus 10, plus noise, clamped to 255.
-          puta = ((bitch + 255) * shiat / 512) - 10 + rndfst.Next(21);
-          if (puta > 255) puta = 255;
+          brightness = ((grey + 255) * lightSum / 512) - 10 + rndfst.Next(21);
+          if (brightness > 255) brightness = 255;
         }
-        (*photo_render).red = (byte)(puta >> 2);
-        (*photo_render).green = (byte)(puta);
-        (*photo_render).blue = (byte)(puta >> 2);
+        (*photo_render).red = (byte)(brightness >> 2);
+        (*photo_render).green = (byte)(brightness);
+        (*photo_render).blue = (byte)(brightness >> 2);
         photo_render++;
         photo_lightmap++;
       }
     }
-    else if (field_years_in_the_1600 == 0)
+    else if (greyWeight == 0)
     {
       for (int i = 0; i != totalPixels; i++)
       {
@@ -743,32 +743,32 @@ public static class Gfx
         // The averaged grey is scaled by the blend weight. Dividing by 768 (3 × 256) turns the
         // channel sum into a mean and the weight into a 0..0.9 factor. With tmp 200/100/0 and
         // weight 230, overflow = 300 × 230 / 768 = 89.
-        overflow = ((tmp_r + tmp_g + tmp_b) * field_years_in_the_1600) / 768;
-        (*photo_render).red = (byte)((tmp_r * field_73) / 256 + overflow);
+        overflow = ((tmp_r + tmp_g + tmp_b) * greyWeight) / 768;
+        (*photo_render).red = (byte)((tmp_r * colourWeight) / 256 + overflow);
 
-        (*photo_render).green = (byte)((tmp_g * field_73) / 256 + overflow);
+        (*photo_render).green = (byte)((tmp_g * colourWeight) / 256 + overflow);
 
-        (*photo_render).blue = (byte)((tmp_b * field_73) / 256 + overflow);
+        (*photo_render).blue = (byte)((tmp_b * colourWeight) / 256 + overflow);
 
         photo_render++;
         photo_lightmap++;
       }
     }
 
-    int field_20 = (int)(dist * 300);
-    int[] purple_rain = new int[] { 120, 82, 178 };
-    for (int dinobabe = 0; dinobabe < field_20; dinobabe++)
+    int noiseCount = (int)(dist * 300);
+    int[] purple = new int[] { 120, 82, 178 };
+    for (int n = 0; n < noiseCount; n++)
     {
-      int papa = rndfst.Next(Scr.RenderW);
-      int murphy = rndfst.Next(0, Scr.RenderH);
-      int donkey_kang = rndfst.Next(3);
-      ptr_lightmap = ptr_render + murphy * stride_lightmap + papa * 4 + donkey_kang;
-      int kongtroopa = *ptr_lightmap + purple_rain[donkey_kang];
-      if (kongtroopa > 255)
+      int noiseX = rndfst.Next(Scr.RenderW);
+      int noiseY = rndfst.Next(0, Scr.RenderH);
+      int channel = rndfst.Next(3);
+      ptr_lightmap = ptr_render + noiseY * stride_lightmap + noiseX * 4 + channel;
+      int value = *ptr_lightmap + purple[channel];
+      if (value > 255)
       {
-        kongtroopa = 255;
+        value = 255;
       }
-      *ptr_lightmap = (byte)kongtroopa;
+      *ptr_lightmap = (byte)value;
     }
 
     wf_lightmap_bmp.UnlockBits(bmpData_lightmap);
@@ -1010,9 +1010,9 @@ public static class Gfx
     for (int i = 0; i < Gfx.Scr.RenderW; i++)
     {
       //コラムごとにループ
-      double isa = ((double)(-Gfx.Scr.RenderW / 2) + i);
-      double ha = Math.Sqrt(isa * isa + viewDist * viewDist);
-      double raydir = Math.Asin(isa / ha);
+      double columnOffset = ((double)(-Gfx.Scr.RenderW / 2) + i);
+      double rayLength = Math.Sqrt(columnOffset * columnOffset + viewDist * viewDist);
+      double raydir = Math.Asin(columnOffset / rayLength);
       // The angle is wrapped into 0..2π so the sine and cosine below see a normalised direction.
       raydir = cd - raydir;
       raydir %= Scene.PIx2;
@@ -1030,11 +1030,11 @@ public static class Gfx
       int wx = (int)worldx;
       int wy = (int)worldy;
       bool isFind = true;
-      int shinzou = 1;
+      int step = 1;
       do
       {
-        wx = (int)(worldx + offx * shinzou);
-        wy = (int)(worldy + offy * shinzou);
+        wx = (int)(worldx + offx * step);
+        wy = (int)(worldy + offy * step);
         if (wx < 0 || wy < 0 || wx >= mapBmpWidth || wy >= mapBmpHeight)
         {
           isFind = false;
@@ -1043,82 +1043,82 @@ public static class Gfx
         {
           isFind = false;
         }
-        shinzou++;
+        step++;
       }
       while (isFind);
-      // chiknoodle marks rays that left the map instead of hitting a wall. Those use the second
+      // offMap marks rays that left the map instead of hitting a wall. Those use the second
       // wall tile.
-      bool chiknoodle = false;
+      bool offMap = false;
       if (wx < 0)
       {
         wx = 0;
-        chiknoodle = true;
+        offMap = true;
       }
       if (wy < 0)
       {
         wy = 0;
-        chiknoodle = true;
+        offMap = true;
       }
       if (wx >= mapBmpWidth)
       {
         wx = mapBmpWidth - 1;
-        chiknoodle = true;
+        offMap = true;
       }
       if (wy >= mapBmpHeight)
       {
         wy = mapBmpHeight - 1;
-        chiknoodle = true;
+        offMap = true;
       }
       // The distance is measured in 16 px tiles from the player to the centre of the hit pixel.
-      double kimoti_warui = ((double)Scene.player.dx - (double)(wx + 0.5)) / (1 << 4);
-      double me = ((double)Scene.player.dy - (double)(wy + 0.5)) / (1 << 4);
-      double crapy = kimoti_warui * kimoti_warui + me * me;
-      if (crapy > 0)
+      double distX = ((double)Scene.player.dx - (double)(wx + 0.5)) / (1 << 4);
+      double distY = ((double)Scene.player.dy - (double)(wy + 0.5)) / (1 << 4);
+      double dist = distX * distX + distY * distY;
+      if (dist > 0)
       {
-        crapy = Math.Sqrt(crapy);
+        dist = Math.Sqrt(dist);
         // Multiplying by the cosine of the angle off centre gives perpendicular distance and
         // removes fisheye bulging at the sides.
-        crapy *= Math.Cos(cd - raydir);
+        dist *= Math.Cos(cd - raydir);
         // The half-height of the wall slice is viewDist / distance / 2. Example: 5 tiles away
         // gives 250 / 5 = 50, so it spans 25 rows above and below the centre line.
-        double temp_check = Math.Round(viewDist / crapy);
+        double halfHeight = Math.Round(viewDist / dist);
         int r = 0, g = 0, b = 0;
         int rmd = 0, gmd = 0, bmd = 0;
         int mr = 0;
-        temp_check /= 2;
+        halfHeight /= 2;
         // The column is mirrored (RenderW − 1 − i), so increasing i fills the screen from right to
         // left.
         mr = Gfx.Scr.RenderW - 1 - i;
-        int lice = (int)temp_check;
+        int uncappedHalf = (int)halfHeight;
         // The slice is capped at half the screen height. Floor and ceiling are only cast when the
         // wall does not fill the column.
-        if (temp_check > Gfx.Scr.RenderHp2) temp_check = Gfx.Scr.RenderHp2;
-        if (temp_check < Gfx.Scr.RenderHp2)
+        if (halfHeight > Gfx.Scr.RenderHp2) halfHeight = Gfx.Scr.RenderHp2;
+        if (halfHeight < Gfx.Scr.RenderHp2)
         {
-          int i_d2 = (int)(Gfx.Scr.RenderHp2 + temp_check) + 1;
-          if (i_d2 < Gfx.Scr.RenderH)
+          int floorTop = (int)(Gfx.Scr.RenderHp2 + halfHeight) + 1;
+          if (floorTop < Gfx.Scr.RenderH)
           {
-            double dx2 = (wx + 0.5), dy2 = (wy + 0.5);
+            double wallX = (wx + 0.5), wallY = (wy + 0.5);
             double mdx = Scene.player.dx, mdy = Scene.player.dy;
-            for (int j = i_d2; j < Gfx.Scr.RenderH; j++)
+            for (int j = floorTop; j < Gfx.Scr.RenderH; j++)
             {
               // For screen row j, lds is the fraction of the way from the player to the wall that
               // the floor point lies. Example: height 240, j = 180 and wall distance 4 give 240 /
               // 120 / 4 = 0.5.
-              double lds = (double)Gfx.Scr.RenderH / (double)(2 * j - Gfx.Scr.RenderH) / crapy, mds = 1 - lds;
-              int dx3 = (int)(lds * dx2 + mds * mdx);
-              int dy3 = (int)(lds * dy2 + mds * mdy);
-              mapBack_fast.GetPixelRGB(dx3, dy3, ref r, ref g, ref b);
-              GetColorAt(dx3, dy3, ref rmd, ref gmd, ref bmd);
+              double lds = (double)Gfx.Scr.RenderH / (double)(2 * j - Gfx.Scr.RenderH) / dist, mds = 1 - lds;
+              int floorX = (int)(lds * wallX + mds * mdx);
+              int floorY = (int)(lds * wallY + mds * mdy);
+              mapBack_fast.GetPixelRGB(floorX, floorY, ref r, ref g, ref b);
+              GetColorAt(floorX, floorY, ref rmd, ref gmd, ref bmd);
               if (fxNightvision)
               {
-                int puta = (r + g + b) / 3;
-                int koro = rmd + gmd + bmd + 128;
-                int shinda = ((puta + 255) * koro / 512) - 10 + rndfst.Next(21);
-                if (shinda > 255) shinda = 255;
-                rmd = shinda >> 2;
-                gmd = shinda;
-                bmd = shinda >> 2;
+                int grey = (r + g + b) / 3;
+                int lightSum = rmd + gmd + bmd + 128;
+                int brightness = ((grey + 255) * lightSum / 512) - 10 + rndfst.Next(21);
+                if (brightness > 255) brightness = 255;
+                rmd = brightness >> 2;
+                gmd = brightness;
+                bmd = brightness >> 2;
               }
               photo_render = (FastBitmapRGBA.PixelData*)(ptr_render + j * stride_render + mr * 4);
               (*photo_render).red = (byte)(r * rmd >> 8);
@@ -1139,42 +1139,42 @@ public static class Gfx
         GetColorAt((int)gx, (int)gy, ref rmd, ref gmd, ref bmd);
         if (fxNightvision)
         {
-          int puta = (rmd + gmd + bmd) / 3;
-          puta += 128;
-          if (puta > 255) puta = 255;
-          rmd = puta >> 2;
-          gmd = puta;
-          bmd = puta >> 2;
+          int grey = (rmd + gmd + bmd) / 3;
+          grey += 128;
+          if (grey > 255) grey = 255;
+          rmd = grey >> 2;
+          gmd = grey;
+          bmd = grey >> 2;
         }
-        int i_get = (int)temp_check;
-        // rl3 picks the texture column from the hit position, wrapping every 16 px.
-        int rl1 = -i_get,
-          rl2 = i_get,
-          rl3 = (wx + wy) % 16,
+        int half = (int)halfHeight;
+        // texX picks the texture column from the hit position, wrapping every 16 px.
+        int top = -half,
+          bottom = half,
+          texX = (wx + wy) % 16,
           r2 = 0, g2 = 0, b2 = 0;
-        if (rl1 < -Gfx.Scr.RenderHp2) rl1 = -Gfx.Scr.RenderHp2;
-        if (rl2 >= Gfx.Scr.RenderHp2) rl2 = Gfx.Scr.RenderHp2 - 1;
-        for (int j = rl1; j <= rl2; j++)
+        if (top < -Gfx.Scr.RenderHp2) top = -Gfx.Scr.RenderHp2;
+        if (bottom >= Gfx.Scr.RenderHp2) bottom = Gfx.Scr.RenderHp2 - 1;
+        for (int j = top; j <= bottom; j++)
         {
           int renderScaleR;
-          if (chiknoodle)
+          if (offMap)
           {
-            renderScaleR = (j + lice) * 8 / lice;
+            renderScaleR = (j + uncappedHalf) * 8 / uncappedHalf;
             if (renderScaleR > 15) renderScaleR = 15;
-            mapWallTile2_fast.GetPixelRGB(rl3, renderScaleR, ref r2, ref g2, ref b2);
+            mapWallTile2_fast.GetPixelRGB(texX, renderScaleR, ref r2, ref g2, ref b2);
           }
           else
           {
             // renderScaleR is the texture row × 100, so the fractional part t can blend two
             // neighbouring rows for smoother vertical scaling.
-            renderScaleR = (j + lice) * 800 / lice;
+            renderScaleR = (j + uncappedHalf) * 800 / uncappedHalf;
             if (renderScaleR > 1500) renderScaleR = 1500;
             int t = renderScaleR % 100;
-            mapWallTile1_fast.GetPixelRGB(rl3, Math.Min(renderScaleR / 100 + 1, 15), ref r, ref g, ref b);
+            mapWallTile1_fast.GetPixelRGB(texX, Math.Min(renderScaleR / 100 + 1, 15), ref r, ref g, ref b);
             r2 = r * t / 100;
             g2 = g * t / 100;
             b2 = b * t / 100;
-            mapWallTile1_fast.GetPixelRGB(rl3, renderScaleR / 100, ref r, ref g, ref b);
+            mapWallTile1_fast.GetPixelRGB(texX, renderScaleR / 100, ref r, ref g, ref b);
             r2 += r * (100 - t) / 100;
             g2 += g * (100 - t) / 100;
             b2 += b * (100 - t) / 100;
