@@ -114,19 +114,19 @@ using System.Drawing;
 			int intY = (int)(y * res);
 
 			// Position inside the cell, 0 to 255; the upper bits pick the cell corner.
-			int blockSmoothInt = intX & 255;
-			int blockSmoothInt2 = intY & 255;
+			int fracX = intX & 255;
+			int fracY = intY & 255;
 
-			int someBigValues1 = intX >> 8;
-			int someBigValues2 = intY >> 8;
+			int cellX = intX >> 8;
+			int cellY = intY >> 8;
 
-			int easyseed = (someBigValues2) * (1376312589);
+			int easyseed = (cellY) * (1376312589);
 			int easyseed2 = easyseed + (1376312589);
 
-			int intYj = someBigValues1 + easyseed;
+			int intYj = cellX + easyseed;
 			int intY1j = intYj + 1;
 
-			int intYj2 = someBigValues1 + easyseed2;
+			int intYj2 = cellX + easyseed2;
 			int intY1j2 = intYj2 + 1;
 
 			int ayj = (intYj << 13) ^ intYj;
@@ -148,8 +148,8 @@ using System.Drawing;
 			int farnoise7 = (noiseResult4 & 255) - 128;
 			int farnoise8 = ((noiseResult4 >> 8) & 255) - 128;
 
-			int ss = blockSmoothInt >> 1;
-			int ss2 = blockSmoothInt2 >> 1;
+			int ss = fracX >> 1;
+			int ss2 = fracY >> 1;
 
 			int NoiseWeight1 = 128 - ss;
 			int NoiseWeight2 = ss2;
@@ -166,9 +166,9 @@ using System.Drawing;
 
 			// Bilinear weights summing to 256; at the cell centre (128,128) W1 is 64 and the four
 			// weights are all 64.
-			int W1 = (blockSmoothInt * blockSmoothInt2) >> 8;
-			int W2 = (blockSmoothInt) - W1;
-			int W3 = (blockSmoothInt2) - W1;
+			int W1 = (fracX * fracY) >> 8;
+			int W2 = (fracX) - W1;
+			int W3 = (fracY) - W1;
 			int W4 = 256 - W3 - W2 - W1;
 
 			int smoothNoiseJ1 = noiseResult1 * W4 + noiseResult2 * W2 + noiseResult3 * W3 + noiseResult4 * W1;

@@ -807,78 +807,78 @@ public static class Gfx
     }
     workfield_fast.LockImage();
     wf_lightmap_fast.LockImage();
-    Point temp_line_old = new Point();
-    Point temp_line_new = new Point();
+    Point lastHit = new Point();
+    Point firstHit = new Point();
 
     // 320 rays around the player. Each is cut short at the first wall by SweepFastAnyWall, and
     // consecutive wall hits are joined into an outline.
     int quality = 320;
-    double temp_double;
-    int llxproc = 0, llyproc = 0;
+    double angle;
+    int rayX = 0, rayY = 0;
     bool firstRun = true;
     for (int i = 0; i < quality; i++)
     {
-      temp_double = i * Scene.PIx2 / quality;
-      llxproc = (int)(Scene.player.x + Math.Cos(temp_double) * sonar_radius);//target x (for processing)
-      llyproc = (int)(Scene.player.y + Math.Sin(temp_double) * sonar_radius);//target y (for processing)
+      angle = i * Scene.PIx2 / quality;
+      rayX = (int)(Scene.player.x + Math.Cos(angle) * sonar_radius);//target x (for processing)
+      rayY = (int)(Scene.player.y + Math.Sin(angle) * sonar_radius);//target y (for processing)
       // Only rays that hit a wall contribute points. Rays that reach the full radius leave gaps in
       // the outline.
-      if (SweepFastAnyWall(Scene.player.x, Scene.player.y, ref llxproc, ref llyproc))
+      if (SweepFastAnyWall(Scene.player.x, Scene.player.y, ref rayX, ref rayY))
       {
         // Out-of-map hit points are clamped onto the map so the outline stays on valid mask
         // pixels.
-        if (llxproc < 0) llxproc = 0;
-        if (llyproc < 0) llyproc = 0;
-        if (llxproc >= mapBmpWidth) llxproc = mapBmpWidth - 1;
-        if (llyproc >= mapBmpHeight) llyproc = mapBmpHeight - 1;
+        if (rayX < 0) rayX = 0;
+        if (rayY < 0) rayY = 0;
+        if (rayX >= mapBmpWidth) rayX = mapBmpWidth - 1;
+        if (rayY >= mapBmpHeight) rayY = mapBmpHeight - 1;
         // The first hit is kept so the outline can be closed from the last hit back to it after
         // the loop.
         if (firstRun)
         {
-          temp_line_new.X = llxproc;
-          temp_line_new.Y = llyproc;
+          firstHit.X = rayX;
+          firstHit.Y = rayY;
           firstRun = false;
         }
         else
         {
-          RenderGameSonarLine(llxproc, llyproc, temp_line_old.X, temp_line_old.Y);
+          RenderGameSonarLine(rayX, rayY, lastHit.X, lastHit.Y);
         }
-        temp_line_old.X = llxproc;
-        temp_line_old.Y = llyproc;
+        lastHit.X = rayX;
+        lastHit.Y = rayY;
       }
     }
     if (!firstRun)
     {
-      RenderGameSonarLine(temp_line_new.X, temp_line_new.Y, temp_line_old.X, temp_line_old.Y);
+      RenderGameSonarLine(firstHit.X, firstHit.Y, lastHit.X, lastHit.Y);
     }
-    int temp_drawn = 0;
-    for (int i = 0, max = Actor.Count, maxLoop = Actor.CountActive; i < max && temp_drawn != maxLoop; i++)
+    int listed = 0;
+    for (int i = 0, max = Actor.Count, maxLoop = Actor.CountActive; i < max && listed != maxLoop; i++)
     {
       if (Actor.item[i] != null)
       {
         // The player is skipped, and the early-exit count only counts non-player actors.
         if (!(Actor.item[i] is Player))
         {
-          int temp_actor_x = Actor.item[i].x;
-          int temp_actor_y = Actor.item[i].y;
-          if (0 < mapLeft + temp_actor_x && mapLeft + temp_actor_x < Scr.RenderW - 1 && 0 < mapTop + temp_actor_y && mapTop + temp_actor_y < Scr.RenderH - 1)
+          int actorX = Actor.item[i].x;
+          int actorY = Actor.item[i].y;
+          if (0 < mapLeft + actorX && mapLeft + actorX < Scr.RenderW - 1 && 0 < mapTop + actorY && mapTop + actorY < Scr.RenderH - 1)
           {
             // An actor is marked only when nothing blocks the straight line from the player to it,
             // so enemies behind walls stay hidden.
-            if (!SweepFastAnyWall(Scene.player.x, Scene.player.y, ref temp_actor_x, ref temp_actor_y))
+            if (!SweepFastAnyWall(Scene.player.x, Scene.player.y, ref actorX, ref actorY))
             {
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x, mapTop + temp_actor_y, 255, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x + 1, mapTop + temp_actor_y + 1, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x + 1, mapTop + temp_actor_y - 1, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x - 1, mapTop + temp_actor_y + 1, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x - 1, mapTop + temp_actor_y - 1, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x + 1, mapTop + temp_actor_y, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x - 1, mapTop + temp_actor_y, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x, mapTop + temp_actor_y + 1, 128, 0, 0);
-              workfield_fast.SetPixelRGB(mapLeft + temp_actor_x, mapTop + temp_actor_y - 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX, mapTop + actorY, 255, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX + 1, mapTop + actorY + 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX + 1, mapTop + actorY - 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX - 1, mapTop + actorY + 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX - 1, mapTop + actorY - 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX + 1, mapTop + actorY, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX - 1, mapTop + actorY, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX, mapTop + actorY + 1, 128, 0, 0);
+              workfield_fast.SetPixelRGB(mapLeft + actorX, mapTop + actorY - 1, 128, 0, 0);
             }
           }
-          temp_drawn++;
+          listed++;
         }
       }
     }
@@ -2295,14 +2295,14 @@ public static class Gfx
   {
     int up,
       down,
-      temp,
+      half,
       radius2 = radius * radius;
     BlastLines(x, y - radius, y + radius, x, y, radius, force);
     for (int i = 1; i <= radius; i++)
     {
-      temp = (int)Math.Sqrt(radius2 - i * i);
-      up = y - temp;
-      down = y + temp;
+      half = (int)Math.Sqrt(radius2 - i * i);
+      up = y - half;
+      down = y + half;
       BlastLines(x + i, up, down, x, y, radius, force);
       BlastLines(x - i, up, down, x, y, radius, force);
     }

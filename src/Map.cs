@@ -113,7 +113,7 @@ public static class Map
 
         LoadingStatus = "Loading objects";
         
-        Light[] menulights2 = { };
+        Light[] otherLights = { };
         int count = 0;
 
         objfilestream = new FileStream(Scene.AppPath + "maps/map_001_lights.map", FileMode.Open);
@@ -143,26 +143,26 @@ public static class Map
                 // Light.AddLight.
                 if (buffer[4] == 0 || buffer[4] == 1)
                 {
-                    Array.Resize(ref menulights2, count + 1);
-                    menulights2[count] = new Light();
+                    Array.Resize(ref otherLights, count + 1);
+                    otherLights[count] = new Light();
                     // Tile coordinates are converted to pixels at the tile centre with 16-pixel
                     // tiles. For example, tile 3 becomes 3*16+8 = 56.
-                    menulights2[count].x = (buffer[0] * 256 + buffer[1]) * 16 + 8;
-                    menulights2[count].y = (buffer[2] * 256 + buffer[3]) * 16 + 8;
-                    menulights2[count].type = buffer[4];
-                    menulights2[count].r = buffer[5];
-                    menulights2[count].g = buffer[6];
-                    menulights2[count].b = buffer[7];
-                    menulights2[count].Radius = buffer[8] * 256 + buffer[9];
+                    otherLights[count].x = (buffer[0] * 256 + buffer[1]) * 16 + 8;
+                    otherLights[count].y = (buffer[2] * 256 + buffer[3]) * 16 + 8;
+                    otherLights[count].type = buffer[4];
+                    otherLights[count].r = buffer[5];
+                    otherLights[count].g = buffer[6];
+                    otherLights[count].b = buffer[7];
+                    otherLights[count].Radius = buffer[8] * 256 + buffer[9];
                     count++;
                 }
                 else if (buffer[4] == 2)
                 {
-                    Light temp2 = Light.AddLight((buffer[0] * 256 + buffer[1]) * 16 + 8, (buffer[2] * 256 + buffer[3]) * 16 + 8, buffer[4]);
-                    temp2.r = buffer[5];
-                    temp2.g = buffer[6];
-                    temp2.b = buffer[7];
-                    temp2.Radius = buffer[8] * 256 + buffer[9];
+                    Light light = Light.AddLight((buffer[0] * 256 + buffer[1]) * 16 + 8, (buffer[2] * 256 + buffer[3]) * 16 + 8, buffer[4]);
+                    light.r = buffer[5];
+                    light.g = buffer[6];
+                    light.b = buffer[7];
+                    light.Radius = buffer[8] * 256 + buffer[9];
                 }
             }
             else
@@ -175,17 +175,17 @@ public static class Map
         }
         objfilestream.Close();
 
-        int i2;
+        int openCells;
         Gfx.CreateWorld(resetmap ? 100 : 1000);
 
-        i2 = 0;
+        openCells = 0;
         // The number of open cells sets the size of the pathfinding queue. It has to be counted
         // after tileWall is loaded.
         for (var j = 0; j < Width; j++)
             for (var k = 0; k < Height; k++)
                 if (tileWall[j, k] == 0)
-                    i2++;
-        spVertex = new MapSpot[i2];
+                    openCells++;
+        spVertex = new MapSpot[openCells];
 
         // Actor positions are pixel coordinates at tile centres, for example 24 = 1*16+8.
         Scene.player = (Player)Actor.AddActor("player", 24, 120);
@@ -391,11 +391,11 @@ public static class Map
 
             spVertices = 0;
 
-            for (int i2 = 0; i2 < Width; i2++) // put in node objects where there is no wall
+            for (int x = 0; x < Width; x++) // put in node objects where there is no wall
                 for (int j = 0; j < Height; j++)
-                    if (tileWall[i2, j] == 0)
+                    if (tileWall[x, j] == 0)
                     {
-                        map[i2, j] = new MapSpot(i2, j);
+                        map[x, j] = new MapSpot(x, j);
                         spVertices++;
                     }
 
@@ -494,19 +494,19 @@ public static class Map
             {
                 // steps counts moves from the destination, so the start cell's steps plus one is
                 // the number of cells on the full path, destination included.
-                Point[] ret2 = new Point[finish.steps + 1];
-                int c2 = 0;
+                Point[] path = new Point[finish.steps + 1];
+                int count = 0;
                 
                 if (step_by_step)
                 {
                     while (finish.steps != 0)
                     {
-                        ret2[c2] = new Point(finish.x, finish.y);
-                        c2++;
+                        path[count] = new Point(finish.x, finish.y);
+                        count++;
                         finish = finish.previous;
                     }
 
-                    ret2[c2] = new Point(finish.x, finish.y);
+                    path[count] = new Point(finish.x, finish.y);
                 }
                 else
                 {
@@ -518,8 +518,8 @@ public static class Map
                     {
                         if (finish.dir != prev_dir)
                         {
-                            ret2[c2] = new Point(finish.x, finish.y);
-                            c2++;
+                            path[count] = new Point(finish.x, finish.y);
+                            count++;
                         }
                         prev_dir = finish.dir;
                         finish = finish.previous;
@@ -527,10 +527,10 @@ public static class Map
 
                     // The array is shrunk so it holds only the kept turn points, with the
                     // destination written last.
-                    Array.Resize(ref ret2, c2 + 1);
-                    ret2[c2] = new Point(finish.x, finish.y);
+                    Array.Resize(ref path, count + 1);
+                    path[count] = new Point(finish.x, finish.y);
                 }
-                return ret2;
+                return path;
             }
 
             return new Point[] {

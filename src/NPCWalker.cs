@@ -108,7 +108,7 @@ public abstract class NPCWalker : NPCActor
             HealthBarTimeout -= delta;
         }
 
-        bool flag = false;
+        bool seen = false;
         Actor target = null;
         int i;
         atacking = false;
@@ -158,7 +158,7 @@ public abstract class NPCWalker : NPCActor
                             }
                         }
 
-                        flag = true;
+                        seen = true;
                         see_player = true;
                         track_index = -1;
                         // The position is stored in tiles (pixels / 16), ready for
@@ -175,7 +175,7 @@ public abstract class NPCWalker : NPCActor
             
         }
         // ne (u proamtrovaheho nepritele)
-        if (!flag)
+        if (!seen)
         {
 
             see_player = false;
@@ -378,10 +378,10 @@ public abstract class NPCWalker : NPCActor
                             else if (state == STATE_GO_RANDOM)
                             {
 
-                                // d2 is the heading as an octant, 0 to 7. Even values are axis
+                                // The heading as an octant, 0 to 7. Even values are axis
                                 // directions; odd values are diagonals, which need all three
                                 // neighbouring tiles to be free.
-                                int d2 = (int)Math.Round(dir / Fn.PIx2 * 8) % 8;
+                                int octant = (int)Math.Round(dir / Fn.PIx2 * 8) % 8;
 
                                 int tx = x / 16;
                                 int ty = y / 16;
@@ -391,7 +391,7 @@ public abstract class NPCWalker : NPCActor
                                 bool wayLeft = false;
                                 bool wayRight = false;
 
-                                switch (d2)
+                                switch (octant)
                                 {
                                     case 0:
                                         wayForward = !Map.isBlocking(tx + 1, ty);
@@ -422,7 +422,7 @@ public abstract class NPCWalker : NPCActor
 
                                 // Side exits are checked only for axis headings; a diagonal
                                 // heading with no way forward ends up idle.
-                                switch (d2)
+                                switch (octant)
                                 {
                                     case 0:
                                         wayLeft = !Map.isBlocking(tx, ty - 1);
@@ -461,7 +461,7 @@ public abstract class NPCWalker : NPCActor
                                 }
                                 if (wayForward)
                                 {
-                                    switch (d2)
+                                    switch (octant)
                                     {
                                         case 0:
                                             tx++;
@@ -512,7 +512,7 @@ public abstract class NPCWalker : NPCActor
 
                                     if ((wayLeft) && (!wayRight))
                                     {
-                                        switch (d2)
+                                        switch (octant)
                                         {
                                             case 0:
                                                 ty--;
@@ -532,7 +532,7 @@ public abstract class NPCWalker : NPCActor
                                     {
                                         if ((!wayLeft) && (wayRight))
                                         {
-                                            switch (d2)
+                                            switch (octant)
                                             {
                                                 case 0:
                                                     ty++;

@@ -149,10 +149,10 @@ public class Weapon
 						case Weapon.WEAP_PISTOL:
 							// Sounds start paused so volume and speed are set before playback.
 							if (Scene.snd!=null) {
-								IrrKlang.ISound s1=Scene.snd.Play2D("sfx/weap_pistol/ge_attack2.ogg",false,true);
-								s1.Volume=0.4f;
-								s1.PlaybackSpeed=(float)Scene.gmSpeed;
-								s1.Paused=false;
+								IrrKlang.ISound s=Scene.snd.Play2D("sfx/weap_pistol/ge_attack2.ogg",false,true);
+								s.Volume=0.4f;
+								s.PlaybackSpeed=(float)Scene.gmSpeed;
+								s.Paused=false;
 							}
 							Light.AddLight(startX,startY,1);
 							Projectile.AddProjectile(startX,startY,direction,Scene.player,3);
@@ -160,20 +160,20 @@ public class Weapon
 							break;
 						case Weapon.WEAP_ROCKETL:
 							if (Scene.snd!=null) {
-								IrrKlang.ISound s3=Scene.snd.Play2D("sfx/weap_rocket/rocket_fire1.ogg",false,true);
-								s3.Volume=0.3f;
-								s3.PlaybackSpeed=(float)Scene.gmSpeed;
-								s3.Paused=false;
+								IrrKlang.ISound s=Scene.snd.Play2D("sfx/weap_rocket/rocket_fire1.ogg",false,true);
+								s.Volume=0.3f;
+								s.PlaybackSpeed=(float)Scene.gmSpeed;
+								s.Paused=false;
 							}
 							Projectile.AddProjectile(startX,startY,direction,Scene.player,0);
 							DrawBulletShell(4,0.4,190,0,0);
 							break;
 						case Weapon.WEAP_OVERKILLER:
 							if (Scene.snd!=null) {
-								IrrKlang.ISound s6=Scene.snd.Play2D("sfx/weap_rocket/rocket_fire1.ogg",false,true);
-								s6.Volume=0.3f;
-								s6.PlaybackSpeed=(float)Scene.gmSpeed;
-								s6.Paused=false;
+								IrrKlang.ISound s=Scene.snd.Play2D("sfx/weap_rocket/rocket_fire1.ogg",false,true);
+								s.Volume=0.3f;
+								s.PlaybackSpeed=(float)Scene.gmSpeed;
+								s.Paused=false;
 							}
 							Projectile.AddProjectile(startX,startY,direction,Scene.player,0);
 							DrawBulletShell(4,0.1,190,0,0);
@@ -182,10 +182,10 @@ public class Weapon
 						case Weapon.WEAP_MACHINEGUN:
 							if (Scene.snd!=null) {
 								// Next(1,6) picks one of fire1 to fire5.
-								IrrKlang.ISound s2=Scene.snd.Play2D("sfx/weap_assault_rifle/fire"+Gfx.rnd.Next(1,6)+".wav",false,true);
-								s2.Volume=0.3f;
-								s2.PlaybackSpeed=(float)Scene.gmSpeed;
-								s2.Paused=false;
+								IrrKlang.ISound s=Scene.snd.Play2D("sfx/weap_assault_rifle/fire"+Gfx.rnd.Next(1,6)+".wav",false,true);
+								s.Volume=0.3f;
+								s.PlaybackSpeed=(float)Scene.gmSpeed;
+								s.Paused=false;
 							}
 							Light.AddLight(startX,startY,1);
 							Projectile.AddProjectile(startX,startY,Fn.RandomScatterAngle(direction,Math.PI*0.01),Scene.player,1);
@@ -198,10 +198,10 @@ public class Weapon
 							break;
 						case Weapon.WEAP_SHOCK_RIFLE:
 							if (Scene.snd!=null) {
-								IrrKlang.ISound s5=Scene.snd.Play2D("sfx/weap_railgun/fire01.ogg",false,true);
-								s5.Volume=0.4f;
-								s5.PlaybackSpeed=(float)Scene.gmSpeed;
-								s5.Paused=false;
+								IrrKlang.ISound s=Scene.snd.Play2D("sfx/weap_railgun/fire01.ogg",false,true);
+								s.Volume=0.4f;
+								s.PlaybackSpeed=(float)Scene.gmSpeed;
+								s.Paused=false;
 							}
 							Projectile.AddProjectile(startX,startY,direction,Scene.player,2);
 							DrawBulletShell(3,0.7,90,128,204);

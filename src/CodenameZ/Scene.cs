@@ -752,32 +752,32 @@ namespace CodenameZ
 
                     // For 0 lives left, the text says "last life", because the respawn shown now
                     // uses that final life.
-                    string userInput = "";
+                    string prompt = "";
                     if (player.GameOver)
                     {
                         Gfx.DrawString(Gfx.Scr.RenderWp2, 101, "GAME OVER", 1);
-                        userInput = "No more lives left, ";
-                        userInput += useJoystick ? "Press [A] to quit" : "Press [ESC] to quit";
+                        prompt = "No more lives left, ";
+                        prompt += useJoystick ? "Press [A] to quit" : "Press [ESC] to quit";
                     }
                     else
                     {
-                        userInput = useJoystick ? "Press [A] to respawn" : "Press [SPACE] to respawn";
+                        prompt = useJoystick ? "Press [A] to respawn" : "Press [SPACE] to respawn";
                         switch (player.Lives)
                         {
                             case 0:
-                                userInput += " (last life)";
+                                prompt += " (last life)";
                                 break;
                             case 1:
-                                userInput += " (1 life left)";
+                                prompt += " (1 life left)";
                                 break;
                             default:
-                                userInput += string.Format(" ({0} lives left)", player.Lives);
+                                prompt += string.Format(" ({0} lives left)", player.Lives);
                                 break;
                         }
                     }
                     // Style 2 appears to anchor the text from RenderW - 48. The string may run
                     // leftwards from there.
-                    Gfx.DrawString(Gfx.Scr.RenderW - 48, Gfx.Scr.RenderH - 10, userInput, 2);
+                    Gfx.DrawString(Gfx.Scr.RenderW - 48, Gfx.Scr.RenderH - 10, prompt, 2);
 
                     if (useJoystick)
                     {

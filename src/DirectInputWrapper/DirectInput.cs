@@ -333,7 +333,7 @@ namespace DirectInputWrapper
         public static EffectObject InitializeForce(Device Dev, EffectType Type, int[] Axis, int Magnitude,
                                                     EffectFlags Flags, int Duration)
         {
-            EffectObject Retur = null;
+            EffectObject result = null;
 
             // If several supported effects share the requested type code, the last match wins; if
             // none match, null is returned and InitializeDevice leaves that type out.
@@ -362,11 +362,11 @@ namespace DirectInputWrapper
                     e.Flags = Flags;
                     e.UsesEnvelope = false;
 
-                    Retur = new EffectObject(d.EffectGuid, e, Dev);
+                    result = new EffectObject(d.EffectGuid, e, Dev);
                 }
             }
 
-            return Retur;
+            return result;
         }
     }
 }
