@@ -442,10 +442,10 @@ public static class Gfx
     workfield.DrawImage(sprite_objects, new Rectangle(784 + mapLeft, 368 + mapTop, 15, 15), new Rectangle(45, 30, 15, 15), GraphicsUnit.Pixel);
 
     Projectile.Render();
-    Actor.Render(0);
-    Actor.Render(1);
-    Actor.Render(2);
-    Actor.Render(3);
+    Actor.Render(Actor.LAYER_FLOOR);
+    Actor.Render(Actor.LAYER_FEET);
+    Actor.Render(Actor.LAYER_TORSO);
+    Actor.Render(Actor.LAYER_CEILING);
     Sprite.Render();
 
     //fak
@@ -884,7 +884,7 @@ public static class Gfx
     }
     wf_lightmap_fast.UnlockImage();
     // The render centre pixel, where the player sits, is marked white.
-    workfield_fast.SetPixelRGB(160, 120, 255, 255, 255);
+    workfield_fast.SetPixelRGB(Scr.RenderWp2, Scr.RenderHp2, 255, 255, 255);
     workfield_fast.UnlockImage();
   }
 
@@ -1251,7 +1251,7 @@ public static class Gfx
 
   // utils
 
-  public static Bitmap bmp_menuback = new Bitmap(320, 240, PixelFormat.Format32bppPArgb);
+  public static Bitmap bmp_menuback = new Bitmap(Scr.RenderW, Scr.RenderH, PixelFormat.Format32bppPArgb);
   private static FastBitmap bmp_menuback_fast = new FastBitmap(bmp_menuback);
   public static int gmInventoryIndex = 0;
   private static bool menuback_blur = false;
@@ -1315,12 +1315,12 @@ public static class Gfx
         Gfx.Scr.RenderHp2 + (int)(temp_sin * 10),
         Gfx.Scr.RenderWp2 + (int)(temp_cos * (inv_rad - 10)),
         Gfx.Scr.RenderHp2 + (int)(temp_sin * (inv_rad - 10)));
-      int x, y, j;
+      int x, y, align;
       for (int i = 0; i < 8; i++)
       {
         x = Gfx.Scr.RenderWp2 + (int)(Math.Cos(i * PIx25 - PIx50) * inv_rad);
         y = Gfx.Scr.RenderHp2 + (int)(Math.Sin(i * PIx25 - PIx50) * inv_rad);
-        j = 0;
+        align = TextAlign.Left;
         if (gmInventoryIndex == i)
         {
           using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 128, 128, 128))) workfield.FillEllipse(brush, new Rectangle(x - 5, y - 5, 10, 10));
@@ -1330,17 +1330,17 @@ public static class Gfx
         {
           using (SolidBrush brush = new SolidBrush(Color.FromArgb(255, 128, 128, 128))) workfield.FillEllipse(brush, new Rectangle(x - 4, y - 4, 8, 8));
         }
-        // The label offsets keep text clear of the dot. Top and bottom slots are centred (j = 1),
-        // the right side is left-aligned, and the left side (j = 2) is right-aligned.
+        // The label offsets keep text clear of the dot. Top and bottom slots are centred,
+        // the right side is left-aligned, and the left side is right-aligned.
         switch (i)
         {
           case 0:
             y -= 10;
-            j = 1;
+            align = TextAlign.Center;
             break;
           case 4:
             y += 12;
-            j = 1;
+            align = TextAlign.Center;
             break;
           case 1:
             x += 9;
@@ -1357,25 +1357,25 @@ public static class Gfx
           case 5:
             x -= 9;
             y -= 3;
-            j = 2;
+            align = TextAlign.Right;
             break;
           case 6:
             x -= 9;
             y -= 3;
-            j = 2;
+            align = TextAlign.Right;
             break;
           case 7:
             x -= 9;
             y -= 3;
-            j = 2;
+            align = TextAlign.Right;
             break;
         }
         if (Weapon.item[i].owned)
         {
-          DrawString(x, y - 4, Weapon.item[i].disp_name, j);
+          DrawString(x, y - 4, Weapon.item[i].disp_name, align);
           if (i != 0)
           {
-            DrawString(x, y + 4, Weapon.item[i].ammo.ToString() + "/" + Weapon.item[i].ammo_capacity.ToString(), j);
+            DrawString(x, y + 4, Weapon.item[i].ammo.ToString() + "/" + Weapon.item[i].ammo_capacity.ToString(), align);
           }
         }
       }
@@ -1388,7 +1388,7 @@ public static class Gfx
       DrawString(27, Gfx.Scr.RenderH - 9, "HEALTH");
       if (Weapon.item[Weapon.Selected].owned)
       {
-        DrawDigits(Gfx.Scr.RenderW - 2, Gfx.Scr.RenderH - 15, Weapon.item[Weapon.Selected].ammo.ToString().PadLeft(3, ' '), 2);
+        DrawDigits(Gfx.Scr.RenderW - 2, Gfx.Scr.RenderH - 15, Weapon.item[Weapon.Selected].ammo.ToString().PadLeft(3, ' '), TextAlign.Right);
         DrawString(Gfx.Scr.RenderW - 28, Gfx.Scr.RenderH - 9, Weapon.item[Weapon.Selected].disp_name + ", AMMO", TextAlign.Right);
       }
 
@@ -2126,7 +2126,7 @@ public static class Gfx
   /// The font cells are 7×9, but characters advance only 6 px, so glyphs overlap by one column. All
   /// text is drawn 2 px higher than y.
   /// </summary>
-  public static void DrawString(int x, int y, string text, int align = 0)
+  public static void DrawString(int x, int y, string text, int align = TextAlign.Left)
   {
     char[] text_array = text.ToCharArray();
     switch (align)
@@ -2211,18 +2211,18 @@ public static class Gfx
     workfield.DrawImage(font_main, new Rectangle(x, y, 7, 9), tx, ty, 7, 9, GraphicsUnit.Pixel);
   }
 
-  private static void DrawDigits(int x, int y, string text, int align = 0)
+  private static void DrawDigits(int x, int y, string text, int align = TextAlign.Left)
   {
     char[] text_array = text.ToCharArray();
     switch (align)
     {
-      case 0: // Left
+      case TextAlign.Left: // Left
         for (int i = 0; i < text.Length; i++)
         {
           DrawDigit(x + i * 8, y, text_array[i]);
         }
         break;
-      case 2: // Right
+      case TextAlign.Right: // Right
         for (int i = 0; i < text.Length; i++)
         {
           DrawDigit(x - (text.Length * 8) + (i * 8), y, text_array[i]);

@@ -141,7 +141,7 @@ public static class Map
                 objfilestream.Read(buffer, 0, buffer.Length);
                 // Types 0 and 1 are collected into a local array. Type 2 is handed straight to
                 // Light.AddLight.
-                if (buffer[4] == 0 || buffer[4] == 1)
+                if (buffer[4] == Light.TYPE_DINAMIC_NS || buffer[4] == Light.TYPE_STATIC_NS)
                 {
                     Array.Resize(ref otherLights, count + 1);
                     otherLights[count] = new Light();
@@ -156,7 +156,7 @@ public static class Map
                     otherLights[count].Radius = buffer[8] * 256 + buffer[9];
                     count++;
                 }
-                else if (buffer[4] == 2)
+                else if (buffer[4] == Light.TYPE_STATIC)
                 {
                     Light light = Light.AddLight((buffer[0] * 256 + buffer[1]) * 16 + 8, (buffer[2] * 256 + buffer[3]) * 16 + 8, buffer[4]);
                     light.r = buffer[5];

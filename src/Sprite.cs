@@ -84,7 +84,7 @@ public class Sprite
 		// Effects
 		anim_index=-1; anim_index_dbl=0;
 		// Light
-		light=Light.AddLight(0,0,0);
+		light=Light.AddLight(0,0,Light.TYPE_DINAMIC_NS);
 		light.r=255; light.g=178; light.b=121;
 		light.x=x; light.y=y; light.radius=0;
 		// Sound

@@ -154,8 +154,8 @@ public class Weapon
 								s.PlaybackSpeed=(float)Scene.gmSpeed;
 								s.Paused=false;
 							}
-							Light.AddLight(startX,startY,1);
-							Projectile.AddProjectile(startX,startY,direction,Scene.player,3);
+							Light.AddLight(startX,startY,Light.TYPE_STATIC_NS);
+							Projectile.AddProjectile(startX,startY,direction,Scene.player,Projectile.DESERT);
 							DrawBulletShell(4,0.2,215,200,60);
 							break;
 						case Weapon.WEAP_ROCKETL:
@@ -165,7 +165,7 @@ public class Weapon
 								s.PlaybackSpeed=(float)Scene.gmSpeed;
 								s.Paused=false;
 							}
-							Projectile.AddProjectile(startX,startY,direction,Scene.player,0);
+							Projectile.AddProjectile(startX,startY,direction,Scene.player,Projectile.ROCKET);
 							DrawBulletShell(4,0.4,190,0,0);
 							break;
 						case Weapon.WEAP_OVERKILLER:
@@ -175,7 +175,7 @@ public class Weapon
 								s.PlaybackSpeed=(float)Scene.gmSpeed;
 								s.Paused=false;
 							}
-							Projectile.AddProjectile(startX,startY,direction,Scene.player,0);
+							Projectile.AddProjectile(startX,startY,direction,Scene.player,Projectile.ROCKET);
 							DrawBulletShell(4,0.1,190,0,0);
 							break;
 						
@@ -187,8 +187,8 @@ public class Weapon
 								s.PlaybackSpeed=(float)Scene.gmSpeed;
 								s.Paused=false;
 							}
-							Light.AddLight(startX,startY,1);
-							Projectile.AddProjectile(startX,startY,Fn.RandomScatterAngle(direction,Math.PI*0.01),Scene.player,1);
+							Light.AddLight(startX,startY,Light.TYPE_STATIC_NS);
+							Projectile.AddProjectile(startX,startY,Fn.RandomScatterAngle(direction,Math.PI*0.01),Scene.player,Projectile.MINIGUN);
 							DrawBulletShell(8,0.18,201,178,116);
 							break;
 						case Weapon.WEAP_DETPACK:
@@ -203,7 +203,7 @@ public class Weapon
 								s.PlaybackSpeed=(float)Scene.gmSpeed;
 								s.Paused=false;
 							}
-							Projectile.AddProjectile(startX,startY,direction,Scene.player,2);
+							Projectile.AddProjectile(startX,startY,direction,Scene.player,Projectile.RAIL_BEAM);
 							DrawBulletShell(3,0.7,90,128,204);
 							break;
 					}

@@ -21,7 +21,7 @@ public class exp_time_bomb : Actor
         Health = 10;
         CollisionRadius = 2;
         Collide = false;
-        Layer = 0;
+        Layer = LAYER_FLOOR;
     }
 
     public override bool DealDamage(int ammount)
@@ -43,7 +43,7 @@ public class exp_time_bomb : Actor
     private void Explode()
     {
         sound.Stop();
-        Sprite.AddSprite(this.x, this.y, 0);
+        Sprite.AddSprite(this.x, this.y, Sprite.EXP2_32);
         // Damage reaches 1.5 times the visual blast radius: 22 * 15 / 10 = 33 px.
         Actor.HurtCircle(x, y, BlastRadius * 15 / 10, 100, null);
         Gfx.BlastCircle(x, y, BlastRadius, 3);

@@ -8,7 +8,7 @@ public class npc_nyancat : NPCWalker
 
     public npc_nyancat(int x, int y) : base(x, y) 
     {
-        Layer = 2;
+        Layer = LAYER_TORSO;
         anim_frames = 6;
         CollisionRadius = 10;
         Health = 300;

@@ -8,7 +8,7 @@ public class npc_troll : NPCWalker
 
     public npc_troll(int x, int y) : base(x, y) 
     {
-        Layer = 2;
+        Layer = LAYER_TORSO;
         snd_attack = new BasicStructs.SndInfo[1];
         snd_attack[0] = new BasicStructs.SndInfo("npc_troll/crocodile.wav", 0.8f);
         snd_sight = new BasicStructs.SndInfo[5];

@@ -18,7 +18,7 @@ public class npc_turret : NPCActor
     public npc_turret(int x, int y) : base(x, y) 
     {
         MoveSpeed = 0;
-        Layer = 2;
+        Layer = LAYER_TORSO;
     }
 
     public override void RenderOneHUD()

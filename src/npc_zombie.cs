@@ -11,7 +11,7 @@ public class npc_zombie : NPCWalker
         Health = 80;
         HealthLimit = 80;
         MoveSpeed = 20;
-        Layer = 2;
+        Layer = LAYER_TORSO;
         snd_attack = new BasicStructs.SndInfo[3];
         snd_attack[0] = new BasicStructs.SndInfo("npc_zombie/devil_at1.wav", 0.9f);
         snd_attack[1] = new BasicStructs.SndInfo("npc_zombie/devil_at2.wav", 0.9f);

@@ -20,7 +20,7 @@ public class obj_barrel : Actor
         Health = 30;
         HealthLimit = 30;
         CollisionRadius = 4;
-        Layer = 2;
+        Layer = LAYER_TORSO;
     }
 
     public override bool DealDamage(int ammount)
@@ -51,7 +51,7 @@ public class obj_barrel : Actor
 
     private void Explode()
     {
-        Sprite.AddSprite(this.x, this.y, 0);
+        Sprite.AddSprite(this.x, this.y, Sprite.EXP2_32);
         // Damage radius is 26 * 15 / 10 = 39 px.
         Actor.HurtCircle(x, y, BlastRadius * 15 / 10, 100, null);
         Gfx.BlastCircle(x, y, BlastRadius, 3);

@@ -116,9 +116,9 @@ namespace CodenameZ
                 // Unknown type names fall through to default and create an npc_troll.
                 case "npc_troll":
                 default:                   item[i] = new npc_troll(newX, newY);                 break;
-                case "item_pickup(pistol)":    item[i] = new item_pickup(newX, newY, 1, 9, false);     break;
-                case "item_pickup(mg)":        item[i] = new item_pickup(newX, newY, 2, 30, false); break;
-                case "item_pickup(bomb)":      item[i] = new item_pickup(newX, newY, 4, 1, false);        break;
+                case "item_pickup(pistol)":    item[i] = new item_pickup(newX, newY, Weapon.WEAP_PISTOL, 9, false);     break;
+                case "item_pickup(mg)":        item[i] = new item_pickup(newX, newY, Weapon.WEAP_MACHINEGUN, 30, false); break;
+                case "item_pickup(bomb)":      item[i] = new item_pickup(newX, newY, Weapon.WEAP_DETPACK, 1, false);        break;
                 case "item_pickup(healthpack)":        item[i] = new item_pickup(newX, newY, 4, 25, true);        break;
             }
             // Every path through the switch fills item[i], so the count always matches the new

@@ -75,14 +75,14 @@ namespace CodenameZ
                 temp.PlaybackSpeed = (float)Scene.gmSpeed;
                 temp.Paused = false;
             }
-            Scene.gmCurrentScreen = 4;
+            Scene.gmCurrentScreen = Scene.SCREEN_GAMEOVER;
             // SpawnPoint is in pixels; dividing by 16 gives the tile that Teleport expects.
             Teleport(SpawnPoint.X / 16, SpawnPoint.Y / 16);
             Health = 100;
-            Weapon.item[1].AddAmmo(27);
-            Weapon.item[2].AddAmmo(30);
-            Weapon.item[4].AddAmmo(2);
-            Weapon.ChangeWeapon(1, true);
+            Weapon.item[Weapon.WEAP_PISTOL].AddAmmo(27);
+            Weapon.item[Weapon.WEAP_MACHINEGUN].AddAmmo(30);
+            Weapon.item[Weapon.WEAP_DETPACK].AddAmmo(2);
+            Weapon.ChangeWeapon(Weapon.WEAP_PISTOL, true);
             // Lives is spent before GameOver is set, so the player gets one more life when the
             // counter reaches 0.
             if (Lives == 0) GameOver = true;

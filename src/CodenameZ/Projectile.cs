@@ -161,7 +161,7 @@ namespace CodenameZ {
 					speed = 150.0;
 					// A rocket carries a moving light and a looped 3D flight sound. Both are
 					// released when it hits.
-					light = Light.AddLight(ix, iy, 0);
+					light = Light.AddLight(ix, iy, Light.TYPE_DINAMIC_NS);
 					light.r = 120;
 					light.g = 120;
 					light.b = 120;
@@ -257,7 +257,7 @@ namespace CodenameZ {
 							light.Destroy();
                             if (sound != null) { sound.Stop(); sound.Dispose(); }
 							Gfx.BlastCircle(newiX, newiY, 10, 3);
-							Sprite.AddSprite(newiX, newiY, 0);
+							Sprite.AddSprite(newiX, newiY, Sprite.EXP2_32);
 							// Splash damage within radius 16 is dealt along with direct-hit
 							// damage. An actor that is hit directly can take both.
 							Actor.HurtCircle(newiX, newiY, 16, 70, null);

@@ -112,13 +112,13 @@ namespace CodenameZ
                     "No DirectX found", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
-            // Weapon classes must exist before any pickups. The player starts with weapons 1, 2
-            // and 4 and their ammo amounts, and weapon 1 is selected.
+            // Weapon classes must exist before any pickups. The player starts with the pistol, the
+            // assault rifle and time bombs and their ammo amounts, and the pistol is selected.
             Weapon.InitClasses();
-            Weapon.PickUpWeapon(1, 45);
-            Weapon.PickUpWeapon(2, 90);
-            Weapon.PickUpWeapon(4, 4);
-            Weapon.ChangeWeapon(1, true);
+            Weapon.PickUpWeapon(Weapon.WEAP_PISTOL, 45);
+            Weapon.PickUpWeapon(Weapon.WEAP_MACHINEGUN, 90);
+            Weapon.PickUpWeapon(Weapon.WEAP_DETPACK, 4);
+            Weapon.ChangeWeapon(Weapon.WEAP_PISTOL, true);
 
             Gfx.InitDisplay();
             Gfx.Scr.Fullscreen(cfgEngine.ReadBool("Screen", "FullScreen"));
@@ -397,7 +397,7 @@ namespace CodenameZ
                 case SCREEN_MAPLOAD:
                     Gfx.workfield.Clear(Color.Black);
                     // Spinner characters cycle through load_char.
-                    Gfx.DrawString(14, Gfx.Scr.RenderH - 18, load_char[loading] + " " + Map.LoadingStatus, 0);
+                    Gfx.DrawString(14, Gfx.Scr.RenderH - 18, load_char[loading] + " " + Map.LoadingStatus, Gfx.TextAlign.Left);
 
                     #region Fade
                     // A 196/255 black overlay dims the loading text.
@@ -742,7 +742,7 @@ namespace CodenameZ
                     Gfx.workfield.DrawImage(Gfx.bmp_menuback, Gfx.Scr.Render, Gfx.Scr.Render, GraphicsUnit.Pixel);
                     using (SolidBrush fade = new SolidBrush(Color.FromArgb(120, 0, 0, 0))) Gfx.workfield.FillRectangle(fade, Gfx.Scr.Render);
                     Gfx.workfield.DrawImage(Gfx.bg_game_end, Gfx.Scr.Render, Gfx.Scr.Render, GraphicsUnit.Pixel);
-                    Gfx.DrawString(4, Gfx.Scr.RenderH - 10, useJoystick ? "Press [A] to quit" : "Press [ESC] to quit", 0);
+                    Gfx.DrawString(4, Gfx.Scr.RenderH - 10, useJoystick ? "Press [A] to quit" : "Press [ESC] to quit", Gfx.TextAlign.Left);
                     #endregion
                     break;
 
@@ -755,7 +755,7 @@ namespace CodenameZ
                     string prompt = "";
                     if (player.GameOver)
                     {
-                        Gfx.DrawString(Gfx.Scr.RenderWp2, 101, "GAME OVER", 1);
+                        Gfx.DrawString(Gfx.Scr.RenderWp2, 101, "GAME OVER", Gfx.TextAlign.Center);
                         prompt = "No more lives left, ";
                         prompt += useJoystick ? "Press [A] to quit" : "Press [ESC] to quit";
                     }
@@ -775,9 +775,8 @@ namespace CodenameZ
                                 break;
                         }
                     }
-                    // Style 2 appears to anchor the text from RenderW - 48. The string may run
-                    // leftwards from there.
-                    Gfx.DrawString(Gfx.Scr.RenderW - 48, Gfx.Scr.RenderH - 10, prompt, 2);
+                    // Right-aligned, so the text ends at RenderW - 48 and runs leftwards from there.
+                    Gfx.DrawString(Gfx.Scr.RenderW - 48, Gfx.Scr.RenderH - 10, prompt, Gfx.TextAlign.Right);
 
                     if (useJoystick)
                     {
