@@ -52,15 +52,15 @@ public class FastBitmap {
 	*/
 	public unsafe void GetPixelRGB(int x, int y, ref int r, ref int g, ref int b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
-		r = (int)pixelData->red;
-		g = (int)pixelData->green;
-		b = (int)pixelData->blue;
+		r = pixelData->red;
+		g = pixelData->green;
+		b = pixelData->blue;
 	}
 
 	public unsafe int GetBright(int x, int y) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 		// Plain average of the three channels, truncated; white gives 255, black 0.
-		return (int)((pixelData->red + pixelData->green + pixelData->blue) / 3);
+		return (pixelData->red + pixelData->green + pixelData->blue) / 3;
 	}
 
 	public unsafe void SetPixelBright(int x, int y, double bright) {
@@ -74,9 +74,9 @@ public class FastBitmap {
 	public unsafe void AddPixelRGB(int x, int y, double r, double g, double b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r += (double)pixelData->red;
-		g += (double)pixelData->green;
-		b += (double)pixelData->blue;
+		r += pixelData->red;
+		g += pixelData->green;
+		b += pixelData->blue;
 		// Clamps to 255 so a bright pixel stays white instead of wrapping; negative sums are not
 		// clamped.
 		if (r > 255) {
@@ -95,9 +95,9 @@ public class FastBitmap {
 	public unsafe void AddPixelRGB(int x, int y, int r, int g, int b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r += (int)pixelData->red;
-		g += (int)pixelData->green;
-		b += (int)pixelData->blue;
+		r += pixelData->red;
+		g += pixelData->green;
+		b += pixelData->blue;
 		if (r > 255) {
 			r = 255;
 		}
@@ -116,9 +116,9 @@ public class FastBitmap {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
 		// Subtracts the given amounts and clamps at 0 so dark pixels do not wrap to bright.
-		r = (int)pixelData->red - r;
-		g = (int)pixelData->green - g;
-		b = (int)pixelData->blue - b;
+		r = pixelData->red - r;
+		g = pixelData->green - g;
+		b = pixelData->blue - b;
 		if (r < 0) {
 			r = 0;
 		}
@@ -136,9 +136,9 @@ public class FastBitmap {
 	public unsafe void MultPixelRGB(int x, int y, double r, double g, double b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r = r * (double)pixelData->red;
-		g = g * (double)pixelData->green;
-		b = b * (double)pixelData->blue;
+		r = r * pixelData->red;
+		g = g * pixelData->green;
+		b = b * pixelData->blue;
 
 		if (r > 255)
 			r = 255;

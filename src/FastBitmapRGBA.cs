@@ -60,14 +60,14 @@ using System.Drawing.Imaging;
 	*/
 	public unsafe void GetPixelRGB(int x, int y, ref int r, ref int g, ref int b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
-		r = (int)pixelData->red;
-		g = (int)pixelData->green;
-		b = (int)pixelData->blue;
+		r = pixelData->red;
+		g = pixelData->green;
+		b = pixelData->blue;
 	}
 
 	public unsafe int GetBright(int x, int y) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
-		return (int)((pixelData->red + pixelData->green + pixelData->blue) / 3);
+		return (pixelData->red + pixelData->green + pixelData->blue) / 3;
 	}
 
 	public unsafe void SetPixelBright(int x, int y, double bright) {
@@ -81,9 +81,9 @@ using System.Drawing.Imaging;
 	public unsafe void AddPixelRGB(int x, int y, double r, double g, double b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r += (double)pixelData->red;
-		g += (double)pixelData->green;
-		b += (double)pixelData->blue;
+		r += pixelData->red;
+		g += pixelData->green;
+		b += pixelData->blue;
 		if (r > 255) {
 			r = 255;
 		}
@@ -100,9 +100,9 @@ using System.Drawing.Imaging;
 	public unsafe void AddPixelRGB(int x, int y, int r, int g, int b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r += (int)pixelData->red;
-		g += (int)pixelData->green;
-		b += (int)pixelData->blue;
+		r += pixelData->red;
+		g += pixelData->green;
+		b += pixelData->blue;
 		if (r > 255) {
 			r = 255;
 		}
@@ -120,9 +120,9 @@ using System.Drawing.Imaging;
 	public unsafe void SubPixelRGB(int x, int y, int r, int g, int b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r = (int)pixelData->red - r;
-		g = (int)pixelData->green - g;
-		b = (int)pixelData->blue - b;
+		r = pixelData->red - r;
+		g = pixelData->green - g;
+		b = pixelData->blue - b;
 		if (r < 0) {
 			r = 0;
 		}
@@ -140,9 +140,9 @@ using System.Drawing.Imaging;
 	public unsafe void MultPixelRGB(int x, int y, double r, double g, double b) {
 		pixelData = (PixelData*)(pBase + y * width + x * sizeof(PixelData));
 
-		r = r * (double)pixelData->red;
-		g = g * (double)pixelData->green;
-		b = b * (double)pixelData->blue;
+		r = r * pixelData->red;
+		g = g * pixelData->green;
+		b = b * pixelData->blue;
 
 		if (r > 255)
 			r = 255;

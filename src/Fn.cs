@@ -66,7 +66,7 @@ using System.Drawing;
 		public static int GetEightWayDirection(double dir) {
 			// Rounds to the nearest eighth of a turn; 2PI rounds to 8, folded back to 0, so
 			// results are 0 to 7 for angles in 0 to 2PI.
-			int dir2 = (int)(Math.Round((double)dir / PIx25));
+			int dir2 = (int)(Math.Round(dir / PIx25));
 			return (dir2 == 8 ? 0 : dir2);
 		}
 
@@ -91,7 +91,7 @@ using System.Drawing;
 				return v.X < 0 ? Math.PI : 0;
 			}
 			// The squares are summed in int before widening, so very large components overflow.
-			double teta = (double)v.X / Math.Sqrt((double)(v.X * v.X + v.Y * v.Y));
+			double teta = v.X / Math.Sqrt(v.X * v.X + v.Y * v.Y);
 			return v.Y < 0 ? -Math.Acos(teta) + Math.PI * 2 : Math.Acos(teta);
 		}
 

@@ -554,7 +554,6 @@ public static class Gfx
     BitmapData bmpData_render = null;
     byte* ptr_render = null;
     FastBitmapRGBA.PixelData* photo_render = null;
-    byte* ptr_render_bounding = null;
 
     rect = new Rectangle(Point.Empty, workfield_bmp.Size);
     stride_render = rect.Width * sizeof(FastBitmapRGBA.PixelData);
@@ -778,7 +777,6 @@ public static class Gfx
     workfield_bmp.UnlockBits(bmpData_render);
     bmpData_render = null;
     ptr_render = null;
-    ptr_render_bounding = null;
 
     if (Scene.devBenchmark)
     {
@@ -1070,8 +1068,8 @@ public static class Gfx
         offMap = true;
       }
       // The distance is measured in 16 px tiles from the player to the centre of the hit pixel.
-      double distX = ((double)Scene.player.dx - (double)(wx + 0.5)) / (1 << 4);
-      double distY = ((double)Scene.player.dy - (double)(wy + 0.5)) / (1 << 4);
+      double distX = (Scene.player.dx - (wx + 0.5)) / (1 << 4);
+      double distY = (Scene.player.dy - (wy + 0.5)) / (1 << 4);
       double dist = distX * distX + distY * distY;
       if (dist > 0)
       {
@@ -1105,7 +1103,7 @@ public static class Gfx
               // For screen row j, lds is the fraction of the way from the player to the wall that
               // the floor point lies. Example: height 240, j = 180 and wall distance 4 give 240 /
               // 120 / 4 = 0.5.
-              double lds = (double)Gfx.Scr.RenderH / (double)(2 * j - Gfx.Scr.RenderH) / dist, mds = 1 - lds;
+              double lds = (double)Gfx.Scr.RenderH / (2 * j - Gfx.Scr.RenderH) / dist, mds = 1 - lds;
               int floorX = (int)(lds * wallX + mds * mdx);
               int floorY = (int)(lds * wallY + mds * mdy);
               mapBack_fast.GetPixelRGB(floorX, floorY, ref r, ref g, ref b);

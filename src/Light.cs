@@ -190,7 +190,7 @@ public class Light
 				if(dist <= item[a].radius_pow)
 				{
 					// Linear falloff: at distance 50 with radius 100, mult is 0.5.
-					mult = 1.0f - (Math.Sqrt(dist) / (double)item[a].radius);
+					mult = 1.0f - (Math.Sqrt(dist) / item[a].radius);
 					// Weighted luminance 30/59/11 percent; white 255 gives 255 at the centre, and
 					// results from several lights add up unclamped.
 					bright += ((((item[a].r * 30 + item[a].g * 59 + item[a].b * 11)/100) * mult));

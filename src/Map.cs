@@ -122,7 +122,7 @@ public static class Map
         buffer = new byte[2];
         objfilestream.Read(buffer, 0, buffer.Length);
         // The light count is a big-endian 16-bit value.
-        int loadcount = Convert.ToInt16(buffer[0]) * 256 + Convert.ToInt16(buffer[1]);
+        int loadcount = buffer[0] * 256 + buffer[1];
         string name = "";
         for (int i = 0; i < loadcount; i++)
         {
@@ -131,7 +131,7 @@ public static class Map
             objfilestream.Read(buffer, 0, buffer.Length);
             // A name record is two bytes, with the name length in the second. The first byte is
             // read but not used.
-            buffer = new byte[(int)buffer[1]];
+            buffer = new byte[buffer[1]];
             objfilestream.Read(buffer, 0, buffer.Length);
 
             name = Encoding.ASCII.GetString(buffer);
@@ -434,8 +434,8 @@ public static class Map
                     c = 0;
                     while (c < 8)
                     {
-                        x1 = (int)(spVertex[i].x + spNeighbourX[c]);
-                        y1 = (int)(spVertex[i].y + spNeighbourY[c]);
+                        x1 = spVertex[i].x + spNeighbourX[c];
+                        y1 = spVertex[i].y + spNeighbourY[c];
                         if (!isBlocking(x1, y1))
                         {
                             if (!map[x1, y1].visited)

@@ -366,7 +366,7 @@ namespace CodenameZ
             int healthRemaining = (Health > HealthLimit ? HealthLimit : Health);
             Color drawColor = Color.FromArgb(255, 0, 0);
             // Scales health to the 14-pixel inner bar, e.g. 50 of 100 gives 7 pixels.
-            healthRemaining = (int)(((double)healthRemaining / (double)HealthLimit) * 14.0);
+            healthRemaining = (int)(((double)healthRemaining / HealthLimit) * 14.0);
             using (Pen bar = new Pen(drawColor)) Gfx.workfield.DrawLine(bar, healthX, healthY, healthX + healthRemaining, healthY);
         }
 

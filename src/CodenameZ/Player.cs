@@ -64,16 +64,16 @@ namespace CodenameZ
                 if (Scene.useJoystick) Input.Joystick.ForceFeedback();
             }
             // Also true when GodMode is on and Health is already 0 or less.
-            return (Health <= 0 ? true : false);
+            return Health <= 0;
         }
 
         public void Die () {
             if (Scene.snd != null) {
                 // Play2D with paused set, so the volume is applied before it is heard.
-                ISound temp = Scene.snd.Play2D("sfx/game-over.wav", false, true);
-                temp.Volume = 1.0f;
-                temp.PlaybackSpeed = (float)Scene.gmSpeed;
-                temp.Paused = false;
+                ISound s = Scene.snd.Play2D("sfx/game-over.wav", false, true);
+                s.Volume = 1.0f;
+                s.PlaybackSpeed = (float)Scene.gmSpeed;
+                s.Paused = false;
             }
             Scene.gmCurrentScreen = Scene.SCREEN_GAMEOVER;
             // SpawnPoint is in pixels; dividing by 16 gives the tile that Teleport expects.
@@ -172,8 +172,8 @@ namespace CodenameZ
             if (steps == 0) return;
             // Noclip moves straight to the target with no collision checks.
             if (Noclip) {
-                dx += (Math.Cos(rotation) * (actual_speed / 1));
-                dy += (Math.Sin(rotation) * (actual_speed / 1));
+                dx += (Math.Cos(rotation) * actual_speed);
+                dy += (Math.Sin(rotation) * actual_speed);
                 x = (int)dx;
                 y = (int)dy;
                 return;

@@ -299,7 +299,7 @@ namespace CodenameZ
         {
             // The menu buttons pass a ControlEvent, and its Id is the first argument given to each
             // CtrButton in Init.
-            switch (((Object)e as ControlEvent).Id)
+            switch ((e as ControlEvent).Id)
             {
                 case 1:
                     // After the first start, the start button is relabelled as resume, for use
@@ -347,7 +347,7 @@ namespace CodenameZ
 
                 // Delta is in seconds, scaled by gmSpeed. For example, at 60 fps with gmSpeed 1 it
                 // is about 0.0167.
-                double delta = (double)thisTick / gmStopwatchFreq * gmSpeed;
+                double delta = thisTick / gmStopwatchFreq * gmSpeed;
 
                 // do events
                 Application.DoEvents();
@@ -892,7 +892,7 @@ namespace CodenameZ
         public static bool useJoystick = true;
 
         public static Stopwatch gmStopwatch = new Stopwatch();
-        public static double gmStopwatchFreq = (double) Stopwatch.Frequency;
+        public static double gmStopwatchFreq = Stopwatch.Frequency;
         public static bool gmRenderLagg = false;
 
         private static double King_Of_The_World = 0;
