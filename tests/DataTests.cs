@@ -10,7 +10,7 @@ using Xunit;
 namespace CodenameZ.Tests
 {
     /// <summary>
-    /// The build issue's jobs: the shipped map, textures, sounds and Engine.ini.
+    /// The shipped map, textures, sounds and Engine.ini.
     /// </summary>
     public class DataTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace CodenameZ.Tests
 {
     /// <summary>
-    /// The input issue's jobs, through the handlers Scene.Init wires to the form.
+    /// Keyboard, mouse, menu buttons and gamepad, through the handlers Scene.Init wires to the form.
     /// </summary>
     public class InputTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace CodenameZ.Tests
 {
     /// <summary>
-    /// The weapon and world jobs: firing, hits and the finish, as the game loop runs them.
+    /// Weapons and the world: firing, hits and the finish, as the game loop runs them.
     /// </summary>
     public class WorldTests
     {
