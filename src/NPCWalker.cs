@@ -602,7 +602,7 @@ public abstract class NPCWalker : NPCActor
                             else
                             {   // Skousli jsme screen
                                 // Vezmem pismenko, kolmo na nej to zkusime
-                                bool ableToJumpOverTheScreen = false;
+                                bool ableToSidestep = false;
                                 // A blocked step is sidestepped by one StepSpeed, at right angles
                                 // to the dominant axis of travel.
                                 if ((((Fn.PIx25 <= dir) && (dir < Fn.PIx75)) || ((Fn.PIx125 <= dir) && (dir < Fn.PIx175))))
@@ -610,13 +610,13 @@ public abstract class NPCWalker : NPCActor
                                     if (!CheckCollision(this.x - 1, this.y, true))
                                     {
                                         dx -= StepSpeed;
-                                        ableToJumpOverTheScreen = true;
+                                        ableToSidestep = true;
                                     }
                                     else
                                         if (!CheckCollision(this.x + 1, this.y, true))
                                         {
                                             dx += StepSpeed;
-                                            ableToJumpOverTheScreen = true;
+                                            ableToSidestep = true;
                                         }
                                 }
                                 else
@@ -624,19 +624,19 @@ public abstract class NPCWalker : NPCActor
                                     if (!CheckCollision(this.x, this.y - 1, true))
                                     {
                                         dy -= StepSpeed;
-                                        ableToJumpOverTheScreen = true;
+                                        ableToSidestep = true;
                                     }
                                     else
                                         if (!CheckCollision(this.x, this.y + 1, true))
                                         {
                                             dy += StepSpeed;
-                                            ableToJumpOverTheScreen = true;
+                                            ableToSidestep = true;
                                         }
                                 }
                                 // When it cannot sidestep right after taking a new node,
                                 // track_index is moved back by 2 so the next pick (after ++)
                                 // returns to the previous node.
-                                if (!ableToJumpOverTheScreen)
+                                if (!ableToSidestep)
                                 {   // novy track dava do hajzlu, zkus stary
                                     // setrveni na datem miste je zkoro stejny jako kousknutim pres prdel:D
                                     if (track_index == 1)

@@ -56,7 +56,7 @@ public class npc_zombie : NPCWalker
         rx = 0;
         ry = 0;
 
-        int an = 0;
+        int frame = 0;
 
         // The 4 walk frames map to the sprite sequence 0,1,0,2.
         if (Moving)
@@ -64,16 +64,16 @@ public class npc_zombie : NPCWalker
             switch ((int)animPlayer)
             {
                 case 0:
-                    an = 0;
+                    frame = 0;
                     break;
                 case 1:
-                    an = 1;
+                    frame = 1;
                     break;
                 case 2:
-                    an = 0;
+                    frame = 0;
                     break;
                 case 3:
-                    an = 2;
+                    frame = 2;
                     break;
             }
         }
@@ -108,7 +108,7 @@ public class npc_zombie : NPCWalker
 
         // Each direction block is 3 frames of 11 px. Odd directions use the second block, so for
         // example direction 3 with frame 2 gives rx 55 and ry 11.
-        rx = rx * 3 * 11 + an*11 ;
+        rx = rx * 3 * 11 + frame*11 ;
         ry *= 11;
 
         // The shadow/base tile at (22,44) is drawn under the body.

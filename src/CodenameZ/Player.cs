@@ -123,14 +123,14 @@ namespace CodenameZ
 
         public override void RenderOne()
         {
-            int mMoving = 0;
+            int frame = 0;
             if (Moving) {
                 // Frames 0 and 2 reuse the standing pose; 1 and 3 are the two stride poses.
                 switch ((int)animPlayer) {
-                    case 0: mMoving = 0; break;
-                    case 1: mMoving = 1; break;
-                    case 2: mMoving = 0; break;
-                    case 3: mMoving = 2; break;
+                    case 0: frame = 0; break;
+                    case 1: frame = 1; break;
+                    case 2: frame = 0; break;
+                    case 3: frame = 2; break;
                 }
             }
             int srcX = 0, srcY = 0;
@@ -145,7 +145,7 @@ namespace CodenameZ
                 case 7: srcX = 1; srcY = 3; break;
             }
             // Each direction column holds three 12-pixel frames, so a column is 36 pixels wide.
-            srcX = (srcX * 3 * 12) + (mMoving * 12);
+            srcX = (srcX * 3 * 12) + (frame * 12);
             srcY = (srcY * 12);
             // Draws the shadow or base sprite under the body first.
             Gfx.workfield.DrawImage(Gfx.sprite_player,
